@@ -1,0 +1,64 @@
+using System;
+using System.Drawing;
+using System.IO;
+
+namespace lanrilin.Extensions
+{
+    public static class BitmapExtension
+    {
+        public static string ToBase64(this Bitmap bitmap)
+        {
+            using (MemoryStream m = new MemoryStream())
+            {
+                bitmap.Save(m, bitmap.RawFormat);
+                byte[] imageBytes = new byte[m.Length];
+                m.Position = 0;
+                m.Read(imageBytes, 0, (int)m.Length);
+                m.Close();
+                return Convert.ToBase64String(imageBytes);
+            }
+        }
+
+        public static string FileToBase64String(string filepath)
+        {
+            FileStream fsForRead = new FileStream(filepath, FileMode.Open);
+            string strbaser64 = "";
+            try
+            {
+                fsForRead.Seek(0, SeekOrigin.Begin);
+                byte[] bs = new byte[fsForRead.Length];
+                int log = Convert.ToInt32(fsForRead.Length);
+                fsForRead.Read(bs, 0, log);
+                strbaser64 = Convert.ToBase64String(bs);
+                return "data:image / png; base64," + strbaser64;
+            }
+            catch (Exception ex)
+            {
+                Console.Write(ex.Message);
+                Console.ReadLine();
+                return strbaser64;
+            }
+            finally
+            {
+                fsForRead.Close();
+            }
+        }
+
+        public static Bitmap Base64StringToImage(string strbase64)
+        {
+            try
+            {
+                byte[] arr = Convert.FromBase64String(strbase64);
+                MemoryStream ms = new MemoryStream(arr);
+                Bitmap bmp = new Bitmap(ms);
+                ms.Close();
+                ms.Dispose();
+                return bmp;
+            }
+            catch
+            {
+                return null;
+            }
+        }
+    }
+}
