@@ -15,7 +15,7 @@ namespace lanrilin.Browser
     /// </summary>
     public class OnLine
     {
-        public OnLine(Browser.BrowserBase browserBase)
+        public OnLine(BrowserBase browserBase)
         {
             _instanceBrowser = browserBase.browser;
             _instanceMainForm = (FormOnline)browserBase.mainform;

@@ -2,9 +2,7 @@ using CefSharp;
 using CefSharp.WinForms;
 using System.Linq;
 using System.Windows.Forms;
-using lanrilin._forms;
 using lanrilin.EventHandlers;
-using lanrilin.Web;
 
 namespace lanrilin.Controls
 {

@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using Newtonsoft.Json.Linq;
 using System.Linq;
 using System.IO;
-using lanrilin.Model;
 using POS.Core.Properties;
 
 namespace lanrilin.Controls

@@ -44,7 +44,7 @@ namespace lanrilin.Extensions
             }
         }
 
-        public static Bitmap Base64StringToImage(string strbase64)
+        public static Bitmap Base64StringToImage(this string strbase64)
         {
             try
             {

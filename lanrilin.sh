@@ -1,0 +1,59 @@
+#!/usr/bin/env bash
+# lanrilin.sh test  : installs what is missing, builds, starts the stand-ins and runs all tests
+# lanrilin.sh start : builds if needed, starts the stand-ins and runs the program
+set -eu
+cd "$(dirname "$0")"
+root=$PWD
+export MONO_IOMAP=all
+
+install() {
+  local packages="mono-complete xvfb x11-utils sqlite3 libsqlite3-0 make gcc"
+  local missing=""
+  for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
+  if [ -n "$missing" ]; then
+    apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing
+  fi
+}
+
+build() {
+  dotnet build "$root/src/lanrilin.csproj" -nologo -v q
+}
+
+standins() {
+  if [ -z "${DISPLAY:-}" ]; then
+    export DISPLAY=:42
+    if ! xdpyinfo -display :42 >/dev/null 2>&1 && [ ! -e /tmp/.X11-unix/X42 ]; then
+      Xvfb :42 -screen 0 1280x800x24 -screen 1 800x600x24 +xinerama >/dev/null 2>&1 &
+      sleep 1
+    fi
+  fi
+}
+
+case "${1:-}" in
+  test)
+    install
+    build
+    dotnet build "$root/tests/lanrilin.Tests.csproj" -nologo -v q
+    standins
+    set +e
+    LANRILIN_BUILD="$root/build" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+      "$root/tests/bin/lanrilin.Tests.dll" -noshadow -noappdomain | tee /tmp/lanrilin-tests.log
+    rc=${PIPESTATUS[0]}
+    set -e
+    # The runner's summary, as the plain closing line 'N passed, N failed'.
+    sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/lanrilin-tests.log | tail -n 1 |
+      { read -r total errors failed skipped && echo "tests: $((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; }
+    exit "$rc"
+    ;;
+  start)
+    install
+    build
+    standins
+    cd "$root/build"
+    exec mono lanrilin.exe
+    ;;
+  *)
+    echo "usage: $0 test|start" >&2
+    exit 2
+    ;;
+esac

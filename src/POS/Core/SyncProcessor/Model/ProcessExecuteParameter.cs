@@ -1,0 +1,6 @@
+namespace POS.Core.SyncProcessor.Model
+{
+    public class ProcessExecuteParameter
+    {
+    }
+}

@@ -1,0 +1,134 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using brivenor.Model;
+using lanrilin.Files;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using POS.Core.Model;
+
+namespace lanrilin.Controls
+{
+    public class UserHelper
+    {
+        public static SettingInfo settings;
+        internal static UserInfo userinfo = new UserInfo();
+        public static List<Clerk> clerks = new List<Clerk>();
+        public static StoreInfo storeinfo;
+        public static Goods goods;
+        /// <summary>
+        /// 副屏广告
+        /// </summary>
+        public static List<ADItem> adItems = new List<ADItem>();
+
+        /// <summary>
+        /// 初期数据：settings, clerks, storeinfo, 直接收款商品（sqllist的顺序）
+        /// </summary>
+        public static void InitData(DataSet ds)
+        {
+            settings = new SettingInfo(ds.Tables[0]);
+            clerks = Rows<Clerk>(ds.Tables[1]);
+            storeinfo = Rows<StoreInfo>(ds.Tables[2]).FirstOrDefault();
+            goods = Rows<Goods>(ds.Tables[3]).FirstOrDefault();
+            userinfo = settings.getUserinfo();
+        }
+
+        private static List<T> Rows<T>(DataTable table)
+        {
+            return JsonConvert.DeserializeObject<List<T>>(JsonConvert.SerializeObject(table));
+        }
+
+        /// <summary>
+        /// 登录：保存页面传来的登录者信息
+        /// </summary>
+        public static void InitLogin(string data)
+        {
+            userinfo = JsonConvert.DeserializeObject<UserInfo>(data);
+            SQLiteHelper.SetSettingByKey("useruid", userinfo.Sysuid);
+            SQLiteHelper.SetSettingByKey("usersid", userinfo.Syssid);
+            SQLiteHelper.SetSettingByKey("usertoken", userinfo.Accesstoken);
+            SQLiteHelper.SetSettingByKey("username", userinfo.name);
+            SQLiteHelper.SetSettingByKey("employeenumber", userinfo.employeenumber);
+            UpdateSetinng();
+        }
+
+        /// <summary>
+        /// 页面初始数据
+        /// </summary>
+        public static string SendToWebBrowser()
+        {
+            return JsonConvert.SerializeObject(new
+            {
+                useCardReader = App.useCardReader,
+                setting = settings?.setting,
+                userinfo,
+                clerks,
+                storeinfo,
+                goods
+            });
+        }
+
+        /// <summary>
+        /// 重新取得初始数据并发送给页面
+        /// </summary>
+        public static void ReSendToWebBrowser()
+        {
+            SQLiteHelper.GetInitData();
+            App.browserShowObj.RunJS("$initData = " + SendToWebBrowser() + ";");
+        }
+
+        /// <summary>
+        /// 页面修改设置后重新读取设置
+        /// </summary>
+        public static string UpdateSetinng()
+        {
+            settings = new SettingInfo(SQLiteHelper.ExecuteDataTable(SQLiteHelper.sql_setting));
+            userinfo = settings.getUserinfo();
+            return JsonConvert.SerializeObject(settings.setting);
+        }
+
+        /// <summary>
+        /// 登录画面之前：打开（或新建）用户数据库并读取初始数据
+        /// </summary>
+        public static void BeforeLogin()
+        {
+            SQLiteHelper.OpenDatabase();
+        }
+
+        /// <summary>
+        /// 读卡器类型 0:不使用 1:读头 2:读卡器
+        /// </summary>
+        public static void ReadCard_init(string useCardReader)
+        {
+            if (string.IsNullOrEmpty(useCardReader))
+            {
+                useCardReader = settings?.setting?.useCardReader;
+            }
+            int.TryParse(useCardReader, out App.useCardReader);
+        }
+
+        public static string GetUpdateInfo()
+        {
+            throw new NotImplementedException("Servers: clear data on the server, action log upload, data.db upload and the update check");
+        }
+
+        /// <summary>
+        /// 重新读取广告，下载素材并生成广告页面
+        /// </summary>
+        public static void reloadAdvertData()
+        {
+            var ads = Rows<ADItem>(SQLiteHelper.ExecuteDataTable(SQLiteHelper.sql_advert));
+            Directory.CreateDirectory(Configs.CacheDir);
+            FileManager.Instance.DownLoads(ads);
+            FileManager.Instance.CreateHtmlFile(ads);
+            adItems = ads;
+        }
+
+        public static List<Poster> getPoster()
+        {
+            throw new NotImplementedException("Adverts, posters and page files: the customer window shows the adverts, posters download, and the program's scheme serves its pages, local files and product images");
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Windows.Forms;
+using lanrilin.Popup;
+
+namespace lanrilin
+{
+    /// <summary>
+    /// 程序主窗口
+    /// </summary>
+    public class FormShow : Form
+    {
+        public FormShow()
+        {
+            Text = "lanrilin";
+            Size = new Size(1024, 700);
+            App.frmShow = this;
+            Controls.Add(App.init(this));
+            var popup = new Frm_Popup();
+            App.popupObj = new BrowserPopup(popup);
+            popup.Controls.Add(App.popupObj.browser);
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            App.secondaryScreen = Screen.AllScreens.FirstOrDefault(s => !s.Primary);
+            if (App.secondaryScreen != null)
+            {
+                var formBack = new FormBack { StartPosition = FormStartPosition.Manual, Bounds = App.secondaryScreen.Bounds };
+                App.frmBack = formBack;
+                formBack.Show();
+                App.CreateBrowserBack(formBack);
+            }
+        }
+    }
+}

@@ -1,0 +1,429 @@
+/* Stand-in for the Windows sound device (winmm.dll waveOut* calls, as used by
+ * NAudio's WaveOut) on Linux/Mono: every opened device appends the PCM it is
+ * given to $SOUND_OUT_DIR/<n>.wav (default dir /tmp/lanrilin-sound, n = next
+ * free number), in the format handed to waveOutOpen. The RIFF sizes are patched
+ * after every buffer, so the file is a valid WAV at any time. Buffers are
+ * "played" in order by a worker thread that calls the CALLBACK_FUNCTION with
+ * WOM_DONE; playback runs as fast as it can unless SOUND_OUT_REALTIME=1.
+ * Only function callbacks (or none) are supported. waveOutSetVolume is stored,
+ * not applied. Mono maps it with <dllmap dll="winmm.dll" target="libwinmm.so"/>. */
+#define _GNU_SOURCE  /* pthread_timedjoin_np */
+#include <dirent.h>
+#include <errno.h>
+#include <fcntl.h>
+#include <limits.h>
+#include <pthread.h>
+#include <stdint.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <sys/stat.h>
+#include <time.h>
+#include <unistd.h>
+
+enum { NOERROR = 0, BADDEVICEID = 2, INVALHANDLE = 5, NOMEM = 7, NOTSUPPORTED = 8,
+       INVALPARAM = 11, BADFORMAT = 32, STILLPLAYING = 33, UNPREPARED = 34 };
+enum { WOM_OPEN = 0x3BB, WOM_CLOSE = 0x3BC, WOM_DONE = 0x3BD };
+enum { WHDR_DONE = 1, WHDR_PREPARED = 2, WHDR_INQUEUE = 0x10 };
+#define CALLBACK_TYPEMASK 0x70000u
+#define CALLBACK_NULL 0u
+#define CALLBACK_FUNCTION 0x30000u
+#define WAVE_FORMAT_QUERY 1u
+
+#pragma pack(push, 1)
+typedef struct {
+    uint16_t wFormatTag, nChannels;
+    uint32_t nSamplesPerSec, nAvgBytesPerSec;
+    uint16_t nBlockAlign, wBitsPerSample, cbSize;
+} WAVEFORMATEX;
+#pragma pack(pop)
+
+typedef struct wavehdr {
+    char *lpData;
+    uint32_t dwBufferLength, dwBytesRecorded;
+    uintptr_t dwUser;
+    uint32_t dwFlags, dwLoops;
+    struct wavehdr *lpNext;
+    uintptr_t reserved;
+} WAVEHDR;
+
+typedef struct { uint32_t wType, value, pad; } MMTIME;  /* only the DWORD arms */
+
+typedef void (*waveproc)(void *hwo, unsigned msg, uintptr_t inst, uintptr_t p1, uintptr_t p2);
+
+typedef struct qnode { WAVEHDR *hdr; struct qnode *next; } qnode;
+
+typedef struct {
+    FILE *f;
+    long riff_len_at, data_len_at;  /* offsets of the sizes to patch */
+    uint32_t data_bytes;
+    WAVEFORMATEX fmt;
+    waveproc cb;
+    uintptr_t inst;
+    qnode *head, *tail;
+    int paused, closing, realtime;
+    int in_callback;                 /* worker is in a WOM_DONE callback */
+    int done, orphan;                /* worker finished / must free the device */
+    qnode *timed;                    /* head whose play time is being waited for */
+    struct timespec due;
+    uint64_t played;                 /* bytes since open/reset */
+    uint32_t volume;
+    pthread_t thread;
+    pthread_cond_t cond;
+} device;
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;  /* guards all devices */
+
+static void put32(FILE *f, uint32_t v)
+{
+    unsigned char b[4] = { v, v >> 8, v >> 16, v >> 24 };
+    fwrite(b, 1, 4, f);
+}
+
+static void patch_sizes(device *d)
+{
+    long end = ftell(d->f);
+    fseek(d->f, d->riff_len_at, SEEK_SET);
+    put32(d->f, (uint32_t)(d->data_len_at + 4 + d->data_bytes - 8));
+    fseek(d->f, d->data_len_at, SEEK_SET);
+    put32(d->f, d->data_bytes);
+    fseek(d->f, end, SEEK_SET);
+    fflush(d->f);
+}
+
+static FILE *next_file(void)
+{
+    const char *dir = getenv("SOUND_OUT_DIR");
+    if (!dir || !*dir) dir = "/tmp/lanrilin-sound";
+    char path[PATH_MAX];
+    snprintf(path, sizeof path, "%s", dir);
+    for (char *p = path + 1;; p++)  /* mkdir -p */
+        if (*p == '/' || !*p) {
+            char c = *p;
+            *p = 0;
+            mkdir(path, 0777);
+            if (!(*p = c)) break;
+        }
+    long max = 0;
+    DIR *dd = opendir(dir);
+    if (!dd) return NULL;
+    for (struct dirent *e; (e = readdir(dd));) {
+        char *end;
+        long v = strtol(e->d_name, &end, 10);
+        if (end != e->d_name && !strcmp(end, ".wav") && v > max) max = v;
+    }
+    closedir(dd);
+    for (long n = max + 1; n < max + 1000; n++) {
+        snprintf(path, sizeof path, "%s/%ld.wav", dir, n);
+        int fd = open(path, O_RDWR | O_CREAT | O_EXCL | O_CLOEXEC, 0666);
+        if (fd >= 0) return fdopen(fd, "w+b");
+        if (errno != EEXIST) return NULL;
+    }
+    return NULL;
+}
+
+static struct timespec after(double seconds)
+{
+    struct timespec t;
+    clock_gettime(CLOCK_REALTIME, &t);
+    long long ns = t.tv_nsec + (long long)(seconds * 1e9);
+    t.tv_sec += ns / 1000000000;
+    t.tv_nsec = ns % 1000000000;
+    return t;
+}
+
+static int passed(const struct timespec *t)
+{
+    struct timespec now;
+    clock_gettime(CLOCK_REALTIME, &now);
+    return now.tv_sec > t->tv_sec || (now.tv_sec == t->tv_sec && now.tv_nsec >= t->tv_nsec);
+}
+
+/* Plays the queue in order; the lock is dropped only around the callback. */
+static void *worker(void *arg)
+{
+    device *d = arg;
+    pthread_mutex_lock(&lock);
+    while (!d->closing) {
+        if (!d->head || d->paused) {
+            pthread_cond_wait(&d->cond, &lock);
+            continue;
+        }
+        if (d->realtime && d->fmt.nAvgBytesPerSec) {  /* wait the buffer's duration */
+            if (d->timed != d->head) {
+                d->timed = d->head;
+                d->due = after((double)d->head->hdr->dwBufferLength / d->fmt.nAvgBytesPerSec);
+            }
+            if (!passed(&d->due)) {
+                pthread_cond_timedwait(&d->cond, &lock, &d->due);
+                continue;
+            }
+        }
+        qnode *n = d->head;
+        if (!(d->head = n->next)) d->tail = NULL;
+        d->timed = NULL;
+        WAVEHDR *h = n->hdr;
+        free(n);
+        if (d->f && h->dwBufferLength) {
+            fwrite(h->lpData, 1, h->dwBufferLength, d->f);
+            d->data_bytes += h->dwBufferLength;
+            patch_sizes(d);
+        }
+        d->played += h->dwBufferLength;
+        h->dwFlags = (h->dwFlags & ~WHDR_INQUEUE) | WHDR_DONE;
+        if (d->cb) {
+            d->in_callback = 1;
+            waveproc cb = d->cb;
+            uintptr_t inst = d->inst;
+            pthread_mutex_unlock(&lock);
+            cb(d, WOM_DONE, inst, (uintptr_t)h, 0);
+            pthread_mutex_lock(&lock);
+            d->in_callback = 0;
+            pthread_cond_broadcast(&d->cond);
+        }
+    }
+    int free_it = d->orphan;
+    d->done = 1;
+    pthread_mutex_unlock(&lock);
+    if (free_it) {
+        pthread_cond_destroy(&d->cond);
+        free(d);
+    }
+    return NULL;
+}
+
+/* Waits (at most 0.5 s, caller holds the lock) for a WOM_DONE callback that
+ * runs on the worker to return, unless we are that callback. The bound avoids
+ * a deadlock when the callback waits for a lock the caller holds. */
+static void wait_callback(device *d)
+{
+    if (pthread_equal(pthread_self(), d->thread)) return;
+    struct timespec until = after(0.5);
+    while (d->in_callback && pthread_cond_timedwait(&d->cond, &lock, &until) == 0) {}
+}
+
+unsigned waveOutGetNumDevs(void) { return 1; }
+
+unsigned waveOutOpen(void **phwo, uintptr_t dev_id, const WAVEFORMATEX *fmt,
+                     uintptr_t callback, uintptr_t inst, uint32_t flags)
+{
+    if ((uint32_t)dev_id != 0 && (uint32_t)dev_id != 0xFFFFFFFFu) return BADDEVICEID;
+    if (!fmt) return INVALPARAM;
+    uint32_t type = flags & CALLBACK_TYPEMASK;
+    if (type != CALLBACK_FUNCTION && type != CALLBACK_NULL) return NOTSUPPORTED;
+    unsigned tag = fmt->wFormatTag, bits = fmt->wBitsPerSample;
+    if (!fmt->nChannels || !fmt->nSamplesPerSec || !fmt->nBlockAlign || !bits ||
+        !(tag == 1 || tag == 3 || tag == 0xFFFE) || (tag == 3 && bits != 32 && bits != 64))
+        return BADFORMAT;
+    if (flags & WAVE_FORMAT_QUERY) return NOERROR;
+    if (!phwo) return INVALPARAM;
+
+    device *d = calloc(1, sizeof *d);
+    if (!d) return NOMEM;
+    d->fmt = *fmt;
+    d->cb = type == CALLBACK_FUNCTION ? (waveproc)callback : NULL;
+    d->inst = inst;
+    d->volume = 0xFFFFFFFFu;
+    const char *rt = getenv("SOUND_OUT_REALTIME");
+    d->realtime = rt && *rt && strcmp(rt, "0");
+    if (!(d->f = next_file())) { free(d); return NOMEM; }
+
+    /* RIFF header: PCM gets the 16-byte fmt chunk, other tags 18 + cbSize. */
+    uint32_t fmt_len = tag == 1 ? 16 : 18 + fmt->cbSize;
+    fwrite("RIFF", 1, 4, d->f);
+    d->riff_len_at = 4;
+    put32(d->f, 0);
+    fwrite("WAVEfmt ", 1, 8, d->f);
+    put32(d->f, fmt_len);
+    fwrite(fmt, 1, fmt_len < 18 ? fmt_len : 18, d->f);
+    if (fmt_len > 18) fwrite((const char *)fmt + 18, 1, fmt_len - 18, d->f);
+    if (fmt_len & 1) fputc(0, d->f);
+    fwrite("data", 1, 4, d->f);
+    d->data_len_at = ftell(d->f);
+    put32(d->f, 0);
+    patch_sizes(d);
+
+    pthread_cond_init(&d->cond, NULL);
+    if (pthread_create(&d->thread, NULL, worker, d)) {
+        fclose(d->f);
+        pthread_cond_destroy(&d->cond);
+        free(d);
+        return NOMEM;
+    }
+    *phwo = d;
+    if (d->cb) d->cb(d, WOM_OPEN, inst, 0, 0);
+    return NOERROR;
+}
+
+unsigned waveOutPrepareHeader(void *hwo, WAVEHDR *h, unsigned size)
+{
+    if (!hwo) return INVALHANDLE;
+    if (!h || size < sizeof *h || !h->lpData) return INVALPARAM;
+    h->dwFlags |= WHDR_PREPARED;
+    return NOERROR;
+}
+
+unsigned waveOutUnprepareHeader(void *hwo, WAVEHDR *h, unsigned size)
+{
+    if (!hwo) return INVALHANDLE;
+    if (!h || size < sizeof *h) return INVALPARAM;
+    if (h->dwFlags & WHDR_INQUEUE) return STILLPLAYING;
+    h->dwFlags &= ~WHDR_PREPARED;
+    return NOERROR;
+}
+
+unsigned waveOutWrite(void *hwo, WAVEHDR *h, unsigned size)
+{
+    device *d = hwo;
+    if (!d) return INVALHANDLE;
+    if (!h || size < sizeof *h) return INVALPARAM;
+    if (!(h->dwFlags & WHDR_PREPARED)) return UNPREPARED;
+    if (h->dwFlags & WHDR_INQUEUE) return STILLPLAYING;
+    qnode *n = malloc(sizeof *n);
+    if (!n) return NOMEM;
+    n->hdr = h;
+    n->next = NULL;
+    h->dwFlags = (h->dwFlags & ~WHDR_DONE) | WHDR_INQUEUE;
+    pthread_mutex_lock(&lock);
+    if (d->tail) d->tail->next = n; else d->head = n;
+    d->tail = n;
+    pthread_cond_signal(&d->cond);
+    pthread_mutex_unlock(&lock);
+    return NOERROR;
+}
+
+/* Takes the queued buffers away from the worker (caller holds the lock). */
+static qnode *take_queue(device *d)
+{
+    qnode *q = d->head;
+    d->head = d->tail = NULL;
+    d->timed = NULL;
+    return q;
+}
+
+/* Returns the queued buffers unplayed. Their WOM_DONE callbacks are made here,
+ * on the caller's thread, and a callback already running on the worker is
+ * waited for, so that none is pending once this returns (NAudio frees its
+ * buffers right after). */
+unsigned waveOutReset(void *hwo)
+{
+    device *d = hwo;
+    if (!d) return INVALHANDLE;
+    pthread_mutex_lock(&lock);
+    qnode *q = take_queue(d);
+    d->paused = 0;
+    d->played = 0;
+    wait_callback(d);
+    waveproc cb = d->cb;
+    uintptr_t inst = d->inst;
+    pthread_mutex_unlock(&lock);
+    while (q) {
+        qnode *n = q;
+        q = n->next;
+        n->hdr->dwFlags = (n->hdr->dwFlags & ~WHDR_INQUEUE) | WHDR_DONE;
+        if (cb) cb(d, WOM_DONE, inst, (uintptr_t)n->hdr, 0);
+        free(n);
+    }
+    return NOERROR;
+}
+
+/* Closes even if buffers are still queued (they are dropped without a
+ * callback), then waits (at most 1 s) for the worker thread to end. */
+unsigned waveOutClose(void *hwo)
+{
+    device *d = hwo;
+    if (!d) return INVALHANDLE;
+    pthread_mutex_lock(&lock);
+    qnode *q = take_queue(d);
+    if (d->f) {
+        patch_sizes(d);
+        fclose(d->f);
+        d->f = NULL;
+    }
+    wait_callback(d);
+    d->closing = 1;
+    pthread_cond_broadcast(&d->cond);
+    waveproc cb = d->cb;
+    uintptr_t inst = d->inst;
+    pthread_mutex_unlock(&lock);
+    while (q) {
+        qnode *n = q;
+        q = n->next;
+        n->hdr->dwFlags &= ~WHDR_INQUEUE;
+        free(n);
+    }
+    if (cb) cb(d, WOM_CLOSE, inst, 0, 0);
+
+    int joined = 0;
+    if (!pthread_equal(pthread_self(), d->thread)) {
+        struct timespec until = after(1.0);
+        joined = pthread_timedjoin_np(d->thread, NULL, &until) == 0;
+    }
+    if (!joined) {
+        pthread_mutex_lock(&lock);
+        int finished = d->done;
+        d->orphan = !finished;    /* the worker frees the device on its way out */
+        pthread_mutex_unlock(&lock);
+        if (finished && !pthread_equal(pthread_self(), d->thread))
+            joined = pthread_join(d->thread, NULL) == 0;
+        else
+            pthread_detach(d->thread);
+    }
+    if (joined) {
+        pthread_cond_destroy(&d->cond);
+        free(d);
+    }
+    return NOERROR;
+}
+
+static unsigned set_paused(void *hwo, int paused)
+{
+    device *d = hwo;
+    if (!d) return INVALHANDLE;
+    pthread_mutex_lock(&lock);
+    d->paused = paused;
+    pthread_cond_signal(&d->cond);
+    pthread_mutex_unlock(&lock);
+    return NOERROR;
+}
+
+unsigned waveOutPause(void *hwo) { return set_paused(hwo, 1); }
+unsigned waveOutRestart(void *hwo) { return set_paused(hwo, 0); }
+
+unsigned waveOutGetPosition(void *hwo, MMTIME *t, unsigned size)
+{
+    device *d = hwo;
+    if (!d) return INVALHANDLE;
+    if (!t || size < 8) return INVALPARAM;
+    pthread_mutex_lock(&lock);
+    uint64_t bytes = d->played;
+    pthread_mutex_unlock(&lock);
+    uint64_t frames = bytes / d->fmt.nBlockAlign;
+    if (t->wType == 1)        /* TIME_MS */
+        t->value = (uint32_t)(frames * 1000 / d->fmt.nSamplesPerSec);
+    else if (t->wType == 2)   /* TIME_SAMPLES */
+        t->value = (uint32_t)frames;
+    else {                    /* TIME_BYTES, also for unsupported types */
+        t->wType = 4;
+        t->value = (uint32_t)bytes;
+    }
+    return NOERROR;
+}
+
+/* A NULL handle means device 0, as on Windows. */
+static uint32_t device0_volume = 0xFFFFFFFFu;
+
+unsigned waveOutSetVolume(void *hwo, uint32_t vol)
+{
+    device *d = hwo;
+    *(d ? &d->volume : &device0_volume) = vol;
+    return NOERROR;
+}
+
+unsigned waveOutGetVolume(void *hwo, uint32_t *vol)
+{
+    device *d = hwo;
+    if (!vol) return INVALPARAM;
+    *vol = d ? d->volume : device0_volume;
+    return NOERROR;
+}
