@@ -1,15 +1,22 @@
 #!/usr/bin/env bash
 # lanrilin.sh test  : installs what is missing, builds, starts the stand-ins and runs all tests
 # lanrilin.sh start : builds if needed, starts the stand-ins and runs the program
+# lanrilin.sh packages : prints the Debian packages the project needs
+# A stand-in folder stubs/<name>/ may hold `packages` (its Debian packages) and `start` (a script
+# that sets it up and starts it, idempotent; what it prints to standard output is evaluated here,
+# e.g. `export PRINT_SPOOL_DIR=...`).
 set -eu
 cd "$(dirname "$0")"
 root=$PWD
 export MONO_IOMAP=all
 
+packages() {
+  echo mono-complete xvfb x11-utils sqlite3 libsqlite3-0 make gcc $(cat "$root"/stubs/*/packages 2>/dev/null)
+}
+
 install() {
-  local packages="mono-complete xvfb x11-utils sqlite3 libsqlite3-0 make gcc"
   local missing=""
-  for p in $packages; do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
+  for p in $(packages); do dpkg -s "$p" >/dev/null 2>&1 || missing="$missing $p"; done
   if [ -n "$missing" ]; then
     apt-get update -q && DEBIAN_FRONTEND=noninteractive apt-get install -y -q $missing
   fi
@@ -27,6 +34,10 @@ standins() {
       sleep 1
     fi
   fi
+  for start in "$root"/stubs/*/start; do
+    [ -x "$start" ] && eval "$("$start")"
+  done
+  return 0
 }
 
 case "${1:-}" in
@@ -44,6 +55,9 @@ case "${1:-}" in
     sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/lanrilin-tests.log | tail -n 1 |
       { read -r total errors failed skipped && echo "tests: $((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; }
     exit "$rc"
+    ;;
+  packages)
+    packages
     ;;
   start)
     install
