@@ -67,3 +67,5 @@ create table upgradelist(id integer primary key autoincrement, version text, sql
 insert into upgradelist(version, sql, sortno) values
   ('2.0.0.0', 'create index if not exists idx$sale_items$sale_fingerprint on sale_items(sale_fingerprint);', 1),
   ('2.0.0.0', 'create index if not exists idx$accounts$fingerprint on accounts(fingerprint);', 2);
+create index idx$sale_items$sale_fingerprint on sale_items(sale_fingerprint);
+create index idx$accounts$fingerprint on accounts(fingerprint);
