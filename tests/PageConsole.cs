@@ -26,7 +26,7 @@ namespace lanrilin.Tests
             Directory.CreateDirectory(Folder);
             foreach (var file in Directory.GetFiles(BuildDir))
             {
-                if (!file.EndsWith(".db") && !file.EndsWith(".sqlite"))
+                if (new[] { ".exe", ".dll", ".config", ".so" }.Contains(Path.GetExtension(file)))
                     File.Copy(file, Path.Combine(Folder, Path.GetFileName(file)));
             }
         }
