@@ -109,9 +109,20 @@ namespace lanrilin.Controls
             int.TryParse(useCardReader, out App.useCardReader);
         }
 
+        /// <summary>
+        /// 向服务端取得该用户的版本更新目录，没有时返回空
+        /// </summary>
         public static string GetUpdateInfo()
         {
-            throw new NotImplementedException("Servers: clear data on the server, action log upload, data.db upload and the update check");
+            try
+            {
+                return JObject.Parse(Utils.SendPost(App.Config.AUTO_UPDATE_URL, "{}")).Value<string>("data") ?? "";
+            }
+            catch (Exception ex)
+            {
+                Log.WriterExceptionLog(ex.Message);
+                return "";
+            }
         }
 
         /// <summary>
