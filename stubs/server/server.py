@@ -20,11 +20,12 @@ STORE = os.path.abspath(sys.argv[1])
 
 def account(h):
     """The folder of the account named by the request's token."""
-    token = h.headers.get("Authorization", "").removeprefix("Bearer ").strip()
-    if not re.fullmatch(r"\w[\w.-]*", token):
+    token = re.fullmatch(r"Bearer (\w[\w.-]*)", h.headers.get("Authorization", ""))
+    if not token:
         raise PermissionError("invalid token")
-    os.makedirs(os.path.join(STORE, "accounts", token), exist_ok=True)
-    return os.path.join(STORE, "accounts", token)
+    folder = os.path.join(STORE, "accounts", token.group(1))
+    os.makedirs(folder, exist_ok=True)
+    return folder
 
 
 def read(folder, name):
