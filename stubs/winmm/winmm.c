@@ -1,13 +1,14 @@
 /* Stand-in for the Windows sound device (winmm.dll waveOut* calls, as used by
- * NAudio's WaveOut) on Linux/Mono: every opened device appends the PCM it is
- * given to $SOUND_OUT_DIR/<n>.wav (default dir /tmp/lanrilin-sound, n = next
- * free number), in the format handed to waveOutOpen. The RIFF sizes are patched
+ * NAudio's WaveOut) on Linux/Mono: every opened device appends the PCM it plays
+ * to $SOUND_OUT_DIR/<n>.wav (default dir /tmp/lanrilin-sound, n = next free
+ * number), in the format handed to waveOutOpen. The RIFF sizes are patched
  * after every buffer, so the file is a valid WAV at any time. Buffers are
  * "played" in order by a worker thread that calls the CALLBACK_FUNCTION with
- * WOM_DONE; playback runs as fast as it can unless SOUND_OUT_REALTIME=1.
- * Only function callbacks (or none) are supported. waveOutSetVolume is stored,
- * not applied. Mono maps it with <dllmap dll="winmm.dll" target="libwinmm.so"/>. */
-#define _GNU_SOURCE  /* pthread_timedjoin_np */
+ * WOM_DONE, as fast as it can.
+ * The worker runs only while there is something to play (Mono waits at exit
+ * for native threads that have called into managed code). Only function
+ * callbacks (or none) are supported; waveOutSetVolume is stored, not applied.
+ * Mono maps it with <dllmap dll="winmm.dll" target="libwinmm.so"/>. */
 #include <dirent.h>
 #include <errno.h>
 #include <fcntl.h>
@@ -29,6 +30,7 @@ enum { WHDR_DONE = 1, WHDR_PREPARED = 2, WHDR_INQUEUE = 0x10 };
 #define CALLBACK_NULL 0u
 #define CALLBACK_FUNCTION 0x30000u
 #define WAVE_FORMAT_QUERY 1u
+#define IDLE_EXIT 0.2   /* seconds a worker with nothing to play stays around */
 
 #pragma pack(push, 1)
 typedef struct {
@@ -61,14 +63,13 @@ typedef struct {
     waveproc cb;
     uintptr_t inst;
     qnode *head, *tail;
-    int paused, closing, realtime;
-    int in_callback;                 /* worker is in a WOM_DONE callback */
-    int done, orphan;                /* worker finished / must free the device */
-    qnode *timed;                    /* head whose play time is being waited for */
-    struct timespec due;
+    int paused, closing;
+    int running;                     /* a worker thread exists */
+    int in_callback;                 /* the worker is in a WOM_DONE callback */
+    int orphan;                      /* closed: the worker frees the device */
+    pthread_t thread;
     uint64_t played;                 /* bytes since open/reset */
     uint32_t volume;
-    pthread_t thread;
     pthread_cond_t cond;
 } device;
 
@@ -132,11 +133,10 @@ static struct timespec after(double seconds)
     return t;
 }
 
-static int passed(const struct timespec *t)
+static void free_device(device *d)
 {
-    struct timespec now;
-    clock_gettime(CLOCK_REALTIME, &now);
-    return now.tv_sec > t->tv_sec || (now.tv_sec == t->tv_sec && now.tv_nsec >= t->tv_nsec);
+    pthread_cond_destroy(&d->cond);
+    free(d);
 }
 
 /* Plays the queue in order; the lock is dropped only around the callback. */
@@ -144,24 +144,15 @@ static void *worker(void *arg)
 {
     device *d = arg;
     pthread_mutex_lock(&lock);
+    struct timespec idle_until = after(IDLE_EXIT);
     while (!d->closing) {
         if (!d->head || d->paused) {
-            pthread_cond_wait(&d->cond, &lock);
+            if (pthread_cond_timedwait(&d->cond, &lock, &idle_until) && (!d->head || d->paused))
+                break;  /* idle: end the thread, a later write starts another */
             continue;
-        }
-        if (d->realtime && d->fmt.nAvgBytesPerSec) {  /* wait the buffer's duration */
-            if (d->timed != d->head) {
-                d->timed = d->head;
-                d->due = after((double)d->head->hdr->dwBufferLength / d->fmt.nAvgBytesPerSec);
-            }
-            if (!passed(&d->due)) {
-                pthread_cond_timedwait(&d->cond, &lock, &d->due);
-                continue;
-            }
         }
         qnode *n = d->head;
         if (!(d->head = n->next)) d->tail = NULL;
-        d->timed = NULL;
         WAVEHDR *h = n->hdr;
         free(n);
         if (d->f && h->dwBufferLength) {
@@ -181,25 +172,39 @@ static void *worker(void *arg)
             d->in_callback = 0;
             pthread_cond_broadcast(&d->cond);
         }
+        idle_until = after(IDLE_EXIT);
     }
+    d->running = 0;
     int free_it = d->orphan;
-    d->done = 1;
+    pthread_cond_broadcast(&d->cond);
     pthread_mutex_unlock(&lock);
-    if (free_it) {
-        pthread_cond_destroy(&d->cond);
-        free(d);
-    }
+    if (free_it) free_device(d);
     return NULL;
 }
 
-/* Waits (at most 0.5 s, caller holds the lock) for a WOM_DONE callback that
- * runs on the worker to return, unless we are that callback. The bound avoids
- * a deadlock when the callback waits for a lock the caller holds. */
-static void wait_callback(device *d)
+/* Starts a worker if there is something to play (caller holds the lock). */
+static void wake_worker(device *d)
 {
-    if (pthread_equal(pthread_self(), d->thread)) return;
-    struct timespec until = after(0.5);
-    while (d->in_callback && pthread_cond_timedwait(&d->cond, &lock, &until) == 0) {}
+    if (d->running) {
+        pthread_cond_broadcast(&d->cond);
+    } else if (d->head && !d->paused && !d->closing) {
+        pthread_attr_t a;
+        pthread_attr_init(&a);
+        pthread_attr_setdetachstate(&a, PTHREAD_CREATE_DETACHED);
+        d->running = pthread_create(&d->thread, &a, worker, d) == 0;
+        pthread_attr_destroy(&a);
+    }
+}
+
+/* Waits (caller holds the lock) while the worker is in a callback, or at all
+ * if `until_gone`; not when called from that callback, and for at most
+ * `seconds`, as the callback may wait for a lock the caller holds. */
+static void wait_worker(device *d, int until_gone, double seconds)
+{
+    if (d->running && pthread_equal(pthread_self(), d->thread)) return;
+    struct timespec until = after(seconds);
+    while ((until_gone ? d->running : d->in_callback) &&
+           pthread_cond_timedwait(&d->cond, &lock, &until) == 0) {}
 }
 
 unsigned waveOutGetNumDevs(void) { return 1; }
@@ -224,9 +229,8 @@ unsigned waveOutOpen(void **phwo, uintptr_t dev_id, const WAVEFORMATEX *fmt,
     d->cb = type == CALLBACK_FUNCTION ? (waveproc)callback : NULL;
     d->inst = inst;
     d->volume = 0xFFFFFFFFu;
-    const char *rt = getenv("SOUND_OUT_REALTIME");
-    d->realtime = rt && *rt && strcmp(rt, "0");
     if (!(d->f = next_file())) { free(d); return NOMEM; }
+    pthread_cond_init(&d->cond, NULL);
 
     /* RIFF header: PCM gets the 16-byte fmt chunk, other tags 18 + cbSize. */
     uint32_t fmt_len = tag == 1 ? 16 : 18 + fmt->cbSize;
@@ -235,21 +239,13 @@ unsigned waveOutOpen(void **phwo, uintptr_t dev_id, const WAVEFORMATEX *fmt,
     put32(d->f, 0);
     fwrite("WAVEfmt ", 1, 8, d->f);
     put32(d->f, fmt_len);
-    fwrite(fmt, 1, fmt_len < 18 ? fmt_len : 18, d->f);
-    if (fmt_len > 18) fwrite((const char *)fmt + 18, 1, fmt_len - 18, d->f);
+    fwrite(fmt, 1, fmt_len, d->f);  /* the extra bytes follow the struct */
     if (fmt_len & 1) fputc(0, d->f);
     fwrite("data", 1, 4, d->f);
     d->data_len_at = ftell(d->f);
     put32(d->f, 0);
     patch_sizes(d);
 
-    pthread_cond_init(&d->cond, NULL);
-    if (pthread_create(&d->thread, NULL, worker, d)) {
-        fclose(d->f);
-        pthread_cond_destroy(&d->cond);
-        free(d);
-        return NOMEM;
-    }
     *phwo = d;
     if (d->cb) d->cb(d, WOM_OPEN, inst, 0, 0);
     return NOERROR;
@@ -287,7 +283,7 @@ unsigned waveOutWrite(void *hwo, WAVEHDR *h, unsigned size)
     pthread_mutex_lock(&lock);
     if (d->tail) d->tail->next = n; else d->head = n;
     d->tail = n;
-    pthread_cond_signal(&d->cond);
+    wake_worker(d);
     pthread_mutex_unlock(&lock);
     return NOERROR;
 }
@@ -297,7 +293,6 @@ static qnode *take_queue(device *d)
 {
     qnode *q = d->head;
     d->head = d->tail = NULL;
-    d->timed = NULL;
     return q;
 }
 
@@ -313,7 +308,7 @@ unsigned waveOutReset(void *hwo)
     qnode *q = take_queue(d);
     d->paused = 0;
     d->played = 0;
-    wait_callback(d);
+    wait_worker(d, 0, 0.5);
     waveproc cb = d->cb;
     uintptr_t inst = d->inst;
     pthread_mutex_unlock(&lock);
@@ -328,7 +323,7 @@ unsigned waveOutReset(void *hwo)
 }
 
 /* Closes even if buffers are still queued (they are dropped without a
- * callback), then waits (at most 1 s) for the worker thread to end. */
+ * callback); waits at most 1 s for the worker thread to end. */
 unsigned waveOutClose(void *hwo)
 {
     device *d = hwo;
@@ -340,7 +335,6 @@ unsigned waveOutClose(void *hwo)
         fclose(d->f);
         d->f = NULL;
     }
-    wait_callback(d);
     d->closing = 1;
     pthread_cond_broadcast(&d->cond);
     waveproc cb = d->cb;
@@ -353,26 +347,12 @@ unsigned waveOutClose(void *hwo)
         free(n);
     }
     if (cb) cb(d, WOM_CLOSE, inst, 0, 0);
-
-    int joined = 0;
-    if (!pthread_equal(pthread_self(), d->thread)) {
-        struct timespec until = after(1.0);
-        joined = pthread_timedjoin_np(d->thread, NULL, &until) == 0;
-    }
-    if (!joined) {
-        pthread_mutex_lock(&lock);
-        int finished = d->done;
-        d->orphan = !finished;    /* the worker frees the device on its way out */
-        pthread_mutex_unlock(&lock);
-        if (finished && !pthread_equal(pthread_self(), d->thread))
-            joined = pthread_join(d->thread, NULL) == 0;
-        else
-            pthread_detach(d->thread);
-    }
-    if (joined) {
-        pthread_cond_destroy(&d->cond);
-        free(d);
-    }
+    pthread_mutex_lock(&lock);
+    wait_worker(d, 1, 1.0);
+    int free_it = !d->running;
+    d->orphan = d->running;
+    pthread_mutex_unlock(&lock);
+    if (free_it) free_device(d);
     return NOERROR;
 }
 
@@ -382,7 +362,7 @@ static unsigned set_paused(void *hwo, int paused)
     if (!d) return INVALHANDLE;
     pthread_mutex_lock(&lock);
     d->paused = paused;
-    pthread_cond_signal(&d->cond);
+    wake_worker(d);
     pthread_mutex_unlock(&lock);
     return NOERROR;
 }
