@@ -46,13 +46,14 @@ case "${1:-}" in
     build
     dotnet build "$root/tests/lanrilin.Tests.csproj" -nologo -v q
     standins
+    log=$(mktemp)
     set +e
     LANRILIN_BUILD="$root/build" mono "$HOME/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-      "$root/tests/bin/lanrilin.Tests.dll" -noshadow -noappdomain | tee /tmp/lanrilin-tests.log
+      "$root/tests/bin/lanrilin.Tests.dll" -noshadow -noappdomain | tee "$log"
     rc=${PIPESTATUS[0]}
     set -e
     # The runner's summary, as the plain closing line 'N passed, N failed'.
-    sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/lanrilin-tests.log | tail -n 1 |
+    sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$log" | tail -n 1 |
       { read -r total errors failed skipped && echo "tests: $((total - errors - failed - skipped)) passed, $((errors + failed)) failed, $skipped skipped"; }
     exit "$rc"
     ;;
