@@ -38,6 +38,7 @@ namespace lanrilin
             Log.WriterNormalLog("browser = new ChromiumWebBrowser(address)");
             browser = new ChromiumWebBrowser(address);
             browser.Dock = DockStyle.Fill;
+            browser.MenuHandler = new EventHandlers.ChromiumDisableMenuHandler();
             browser.BrowserSettings = settings;
             browser.JavascriptObjectRepository.Settings.LegacyBindingEnabled = true;
             AfterInit();

@@ -22,6 +22,15 @@ namespace lanrilin
             popup.Controls.Add(App.popupObj.browser);
         }
 
+        /// <summary>
+        /// 页面显示关闭提示框时（showTipsDialog隐藏了关闭按钮）不关闭，closeCancel或CloseMainForm显示关闭按钮后可关闭
+        /// </summary>
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            e.Cancel = App.isClose && !ControlBox;
+            base.OnFormClosing(e);
+        }
+
         protected override void OnShown(EventArgs e)
         {
             base.OnShown(e);

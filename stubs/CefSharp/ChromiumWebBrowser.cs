@@ -156,15 +156,20 @@ namespace CefSharp.WinForms
             PageConsole.Print("devtools: " + Address);
         }
 
+        /// <summary>As CEF's default DoClose: once the browser closes, its top-level window is asked to close.</summary>
         public void CloseBrowser(bool forceClose)
         {
             lock (Live) Live.Remove(this);
             IsBrowserInitialized = false;
+            var form = FindForm();
+            if (form != null && form.IsHandleCreated)
+                form.BeginInvoke(new Action(form.Close));
         }
 
         protected override void Dispose(bool disposing)
         {
-            CloseBrowser(true);
+            lock (Live) Live.Remove(this);
+            IsBrowserInitialized = false;
             base.Dispose(disposing);
         }
 

@@ -39,6 +39,7 @@ namespace lanrilin.Browser
                 _instanceBrowser.ExecuteScriptAsync("localStorage.clear()");
                 _instanceBrowser.Dispose();
                 App.frmOnLine = null;
+                App.mainform.InvokeOnUiThreadIfRequired(_instanceMainForm.Close);
             }
             catch (Exception ex)
             {
