@@ -27,7 +27,7 @@ namespace POS.Core.Browser
 
             processer.Add("sales", new SaleSyncProcesser());
 
-            galsazaSync = new JaldelixSync(attachDBFullName, "syncData");
+            galsazaSync = new JaldelixSync(attachDBFullName, "syncData", processer);
         }
 
         /// <summary>
