@@ -28,15 +28,16 @@ namespace POS.Core.SyncProcessor
         }
 
         /// <summary>
-        /// 每个处理器：先整理暂存数据，再分页下载上次同步时间到现在的数据并暂存，全部下载后合并；
-        /// 都成功后保存同步时间。下载出错时抛出，本地表不变
+        /// 每个处理器：清空暂存表，分页下载上次同步时间到现在的数据并暂存，全部下载后合并；
+        /// 都成功后保存同步时间。出错时抛出，本地表不变（暂存的数据留给DataOrganization）
         /// </summary>
         public void SyncDown(List<ProcessExecuteParameter> param, IJavascriptCallback successCallBack, IJavascriptCallback errorCallBack)
         {
+            Attach();
             var end = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             foreach (var p in param)
             {
-                DataOrganization(p.name, successCallBack, errorCallBack);
+                SQLiteHelper.ExecuteNonQueryBatch(processer[p.name].ClearSql(attachName));
                 var down = new SyncDownloadParameter
                 {
                     CurrentPage = 1,
@@ -70,12 +71,19 @@ namespace POS.Core.SyncProcessor
         /// </summary>
         public void DataOrganization(string name, IJavascriptCallback successCallBack, IJavascriptCallback errorCallBack)
         {
-            // 共用连接会被重新打开（如新建附加库时），附加库每次确认
+            Attach();
+            SQLiteHelper.ExecuteNonQueryBatch(processer[name].MergeSql(attachName));
+        }
+
+        /// <summary>
+        /// 附加库附加到共用连接（连接会被重新打开，如新建附加库时，所以每次确认）
+        /// </summary>
+        private void Attach()
+        {
             if ((long)SQLiteHelper.ExecuteScalar("select count(*) from pragma_database_list where name = @name", new SQLiteParameter("@name", attachName)) == 0)
             {
                 SQLiteHelper.ExecuteScalar($"attach database @file as {attachName}", new SQLiteParameter("@file", attachDBFullName));
             }
-            SQLiteHelper.ExecuteNonQueryBatch(processer[name].MergeSql(attachName));
         }
     }
 

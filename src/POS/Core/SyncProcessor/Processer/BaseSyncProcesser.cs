@@ -14,14 +14,38 @@ namespace POS.Core.SyncProcessor.Processer
     public abstract class BaseSyncProcesser
     {
         /// <summary>
+        /// 暂存表 → 本地表
+        /// </summary>
+        protected abstract Dictionary<string, string> Tables { get; }
+
+        /// <summary>
         /// 暂存一页下载的数据
         /// </summary>
         public abstract void Stage(string db, JArray rows);
 
         /// <summary>
-        /// 合并暂存数据并清空暂存表的SQL（一个事务）
+        /// 合并暂存数据（一个事务）：按fingerprint更新已有的行、插入新的行（is_synced = 1），然后清空暂存表
         /// </summary>
-        public abstract List<string> MergeSql(string db);
+        public virtual List<string> MergeSql(string db)
+        {
+            var sql = new List<string>();
+            foreach (var t in Tables)
+            {
+                var cols = string.Join(",", Columns(db, t.Key));
+                sql.Add($"update {t.Value} set ({cols}) = (select {cols} from {db}.{t.Key} t where t.fingerprint = {t.Value}.fingerprint), is_synced = 1 where fingerprint in (select fingerprint from {db}.{t.Key});");
+                sql.Add($"insert into {t.Value}({cols}, is_synced) select {cols}, 1 from {db}.{t.Key} t where not exists (select 1 from {t.Value} where fingerprint = t.fingerprint);");
+            }
+            sql.AddRange(ClearSql(db));
+            return sql;
+        }
+
+        /// <summary>
+        /// 清空暂存表
+        /// </summary>
+        public List<string> ClearSql(string db)
+        {
+            return Tables.Keys.Select(t => $"delete from {db}.{t};").ToList();
+        }
 
         /// <summary>
         /// rows的各字段插入暂存表的同名列（除id）
@@ -31,20 +55,6 @@ namespace POS.Core.SyncProcessor.Processer
             var cols = Columns(db, tmp);
             SQLiteHelper.ExecuteScalar($"insert into {db}.{tmp}({string.Join(",", cols)}) select {string.Join(",", cols.Select(c => $"json_extract(value, '$.{c}')"))} from json_each(@rows)",
                 new SQLiteParameter("@rows", rows.ToString()));
-        }
-
-        /// <summary>
-        /// 按fingerprint更新已有的行、插入新的行（is_synced = 1），然后清空暂存表
-        /// </summary>
-        protected static IEnumerable<string> Merge(string db, string tmp, string table)
-        {
-            var cols = string.Join(",", Columns(db, tmp));
-            return new[]
-            {
-                $"update {table} set ({cols}) = (select {cols} from {db}.{tmp} t where t.fingerprint = {table}.fingerprint), is_synced = 1 where fingerprint in (select fingerprint from {db}.{tmp});",
-                $"insert into {table}({cols}, is_synced) select {cols}, 1 from {db}.{tmp} t where not exists (select 1 from {table} where fingerprint = t.fingerprint);",
-                $"delete from {db}.{tmp};"
-            };
         }
 
         private static List<string> Columns(string db, string tmp)
@@ -58,6 +68,8 @@ namespace POS.Core.SyncProcessor.Processer
     /// </summary>
     public class SaleSyncProcesser : BaseSyncProcesser
     {
+        protected override Dictionary<string, string> Tables { get; } = new Dictionary<string, string> { { "tmp_sales", "sales" }, { "tmp_saleitems", "sale_items" } };
+
         public override void Stage(string db, JArray rows)
         {
             Stage(db, "tmp_sales", rows);
@@ -69,9 +81,8 @@ namespace POS.Core.SyncProcessor.Processer
         /// </summary>
         public override List<string> MergeSql(string db)
         {
-            var sql = new List<string> { Accounts.SyncSalesAccountsUpdate(db) };
-            sql.AddRange(Merge(db, "tmp_sales", "sales"));
-            sql.AddRange(Merge(db, "tmp_saleitems", "sale_items"));
+            var sql = base.MergeSql(db);
+            sql.Insert(0, Accounts.SyncSalesAccountsUpdate(db));
             return sql;
         }
     }
