@@ -7,6 +7,7 @@ The account is the token of the Authorization header ("Bearer <token>"). The sto
   accounts/<token>/vscode           the verification code the account was sent
   accounts/<token>/pos/, vip/       the account's data on the POS and VIP servers
   accounts/<token>/updflg           the account's update folder under POS/
+  accounts/<token>/pos/sales.json   the account's sales (each with sys_uid, sys_sid, sync_at, items)
   accounts/<token>/actionlog.jsonl  the action-log rows it was sent, one a line
   datadb/<sys_uid>.db               the data.db each user uploaded
   <host>/<path>                     any other GET/HEAD, e.g. www.rentalor.example/POS/ver2.xml
@@ -75,6 +76,17 @@ def upload_datadb(h, body, query):
     return {"code": 0, "message": f"{len(data)} bytes"}
 
 
+def sync_sales(h, body, query):
+    """The page currentPage of the sales of sys_uid/sys_sid whose sync_at is in the window."""
+    p = json.loads(body)
+    path = os.path.join(account(h), "pos", "sales.json")
+    sales = json.load(open(path, encoding="utf-8")) if os.path.isfile(path) else []
+    rows = [s for s in sales if (s["sys_uid"], s["sys_sid"]) == (p["sys_uid"], p["sys_sid"])
+            and (p["start_sync_at"] or "") < s["sync_at"] <= p["end_sync_at"]]
+    first = (p["currentPage"] - 1) * p["pageSize"]
+    return {"code": 0, "data": {"total": len(rows), "list": rows[first:first + p["pageSize"]]}}
+
+
 def update_flag(h, body, query):
     return {"code": 0, "data": read(account(h), "updflg")}
 
@@ -86,6 +98,7 @@ ROUTES = {
     ("POST", "/jaldelix-logs/logs/action"): action_log,
     ("POST", "/POSAPI/upload/datadb"): upload_datadb,
     ("POST", "/POSAPI/upload/getUpdFlgByUid"): update_flag,
+    ("POST", "/POSAPI/sync/down/sales"): sync_sales,
 }
 
 
