@@ -1,12 +1,8 @@
 using System;
 using System.IO.Ports;
 using System.Linq;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
-using CefSharp;
-using lanrilin.Browser;
-using lanrilin.Controls;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -19,14 +15,14 @@ namespace lanrilin.Tests
     {
         private static SerialPort Device(string name)
         {
-            var port = new SerialPort(Environment.GetEnvironmentVariable(name + "_DEVICE"));
+            var port = new SerialPort(Environment.GetEnvironmentVariable(name + "_DEVICE")) { ReadTimeout = 5000 };
             port.Open();
             port.DiscardInBuffer();
             return port;
         }
 
         [Fact]
-        public void ScaleListsPortsAndModelsThenSendsEachChangedWeightUntilClosed()
+        public async Task ScaleListsPortsAndModelsThenSendsEachChangedWeightUntilClosed()
         {
             var console = new PageConsole();
             using (var device = Device("SERIAL_SCALE"))
@@ -46,7 +42,7 @@ namespace lanrilin.Tests
                     "\",\"baudrate\":9600,\"databits\":8,\"parity\":0,\"stopBits\":1,\"script\":\"setWeight('{{0}}')\"}})";
                 var output = console.Run(string.Format(open, "ST,GS"), "external.getScaleList()", "wait 4000",
                     string.Format(open, "XK3190-A9"), "external.getPortNames()", "wait 2000", "external.execScale(null)");
-                readings.Wait();
+                await readings;
                 Assert.Equal(new[] { "script: setWeight('1.250')", "script: setWeight('-0.500')", "script: setWeight('12.50')" },
                     output.Split('\n').Where(l => l.StartsWith("script: setWeight")).Select(l => l.TrimEnd()));
                 Assert.Equal(new[] { "ST,GS", "XK3190-A9" }, JArray.Parse((string)PageConsole.Json(output, "= ")).Select(s => (string)s["Name"]));
@@ -55,20 +51,16 @@ namespace lanrilin.Tests
         }
 
         [Fact]
-        public void CustomerDisplayShowsTheTotalAndFailsWithoutADisplay()
+        public void CustomerDisplayShowsTheTotalAndFailsOnAMissingPort()
         {
+            var call = "external.customerdisplay({{\"port\":\"{0}\",\"baudrate\":9600,\"databits\":8,\"stopBits\":1,\"displaytype\":2,\"displaydata\":\"12.50\"}})";
             using (var device = Device("SERIAL_DISPLAY"))
             {
-                var output = new PageConsole().Run("external.customerdisplay({\"port\":\"" + Environment.GetEnvironmentVariable("SERIAL_DISPLAY") +
-                    "\",\"baudrate\":9600,\"databits\":8,\"stopBits\":1,\"displaytype\":2,\"displaydata\":\"12.50\"})");
+                var output = new PageConsole().Run(string.Format(call, Environment.GetEnvironmentVariable("SERIAL_DISPLAY")), string.Format(call, "/dev/ttyUSB89"));
                 Assert.Contains("funsuccess: [\"success\"]", output);
+                Assert.Contains("funfail: [\"No such file or directory\"]", output);
                 Assert.Equal("\x1Bs2\x1BQA12.50\r", device.ReadExisting());
             }
-            SQLiteHelper.ExecuteNonQuery("create table if not exists settings(key text, value text)");
-            typeof(App).GetField("hasCustomerDisplay", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-            var funfail = new Callback();
-            new Notify().customerdisplay(null, null, funfail);
-            Assert.Equal("客显设备异常", funfail.Args[0]);
         }
 
         [Fact]
@@ -80,19 +72,6 @@ namespace lanrilin.Tests
                 Assert.Contains("onsuccess: [\"OpenCashBox success\"]", output);
                 Assert.Equal("\x1Bp\0EE\n", device.ReadExisting());
             }
-        }
-
-        private class Callback : IJavascriptCallback
-        {
-            public object[] Args;
-
-            public Task<JavascriptResponse> ExecuteAsync(params object[] parms)
-            {
-                Args = parms;
-                return Task.FromResult(new JavascriptResponse());
-            }
-
-            public void Dispose() { }
         }
     }
 }
