@@ -73,5 +73,32 @@ namespace lanrilin.Tests
                 Assert.Equal("\x1Bp\0EE\n", device.ReadExisting());
             }
         }
+    
+
+        private class Callback : CefSharp.IJavascriptCallback
+        {
+            public object[] Args;
+            public Task<CefSharp.JavascriptResponse> ExecuteAsync(params object[] parms) { Args = parms; return Task.FromResult(new CefSharp.JavascriptResponse()); }
+            public void Dispose() { }
+        }
+
+        [Fact]
+        public void CustomerDisplayWithoutTheDeviceReachesFunfail()
+        {
+            lanrilin.Controls.SQLiteHelper.InitData(lanrilin.Controls.SQLiteHelper.FullPath, true);
+            var field = typeof(App).GetField("hasCustomerDisplay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+            field.SetValue(null, false);
+            try
+            {
+                var fail = new Callback();
+                new lanrilin.Browser.Notify().customerdisplay(new { port = Environment.GetEnvironmentVariable("SERIAL_DISPLAY"), baudrate = 9600, databits = 8, stopBits = 1, displaytype = 2, displaydata = "12.50" }, null, fail);
+                Assert.Equal(new object[] { "客显设备异常" }, fail.Args);
+            }
+            finally
+            {
+                field.SetValue(null, true);
+                lanrilin.Controls.SQLiteHelper.InitData(lanrilin.Controls.SQLiteHelper.FullPath, true);
+            }
+        }
     }
 }
