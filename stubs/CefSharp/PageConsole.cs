@@ -1,7 +1,8 @@
 // Part of the CefSharp stand-in: the page console plays the page's part. With CEF_PAGE_CONSOLE set,
 // each standard-input line `name.method(arg, ...)` (the arguments a JSON list) calls the object
 // registered under `name` in the newest live browser that has one; `name.Property` reads a
-// property; `download <url>` starts a download as a page link would. Results print as
+// property; `download <url>` starts a download as a page link would; `load <url>` navigates the
+// page as setting its location would. Results print as
 // `= <JSON>`, exceptions as `! <message>`, callbacks as `<parameter name>: <arguments as JSON>`.
 using System;
 using System.Collections.Generic;
@@ -82,6 +83,11 @@ namespace CefSharp
             if (line.StartsWith("download "))
             {
                 Download(line.Substring(9).Trim());
+                return;
+            }
+            if (line.StartsWith("load "))
+            {
+                Browsers().First(b => b.DownloadHandler != null).Load(line.Substring(5).Trim());
                 return;
             }
             int dot = line.IndexOf('.');

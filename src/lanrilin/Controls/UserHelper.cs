@@ -126,9 +126,18 @@ namespace lanrilin.Controls
             adItems = ads;
         }
 
+        /// <summary>
+        /// 当前有效的首页海报（本地地址），并下载其图片
+        /// </summary>
         public static List<Poster> getPoster()
         {
-            throw new NotImplementedException("Adverts, posters and page files: the customer window shows the adverts, posters download, and the program's scheme serves its pages, local files and product images");
+            var posters = Rows<Poster>(SQLiteHelper.ExecuteDataTable(SQLiteHelper.sql_poster));
+            foreach (Poster poster in posters)
+            {
+                poster.img = Configs.LocalPosterDir + poster.remoteImg?.Remove(0, poster.remoteImg.LastIndexOf("/") + 1);
+            }
+            FileManager.Instance.DownLoads(posters);
+            return posters;
         }
     }
 }

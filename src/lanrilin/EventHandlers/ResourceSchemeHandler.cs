@@ -27,11 +27,11 @@ namespace lanrilin.EventHandlers
             }
             if(url.LocalPath.Contains("logo.png") && !File.Exists(filepath))
             {
-                POS.Core.Properties.Resources.logo.Save(filepath);
+                using (var file = File.Create(filepath)) POS.Core.Properties.Resources.logo.Save(file, System.Drawing.Imaging.ImageFormat.Png);
             }
             if (url.LocalPath.Contains("qrcode.png") && !File.Exists(filepath))
             {
-                POS.Core.Properties.Resources.qrcode.Save(filepath);
+                using (var file = File.Create(filepath)) POS.Core.Properties.Resources.qrcode.Save(file, System.Drawing.Imaging.ImageFormat.Png);
             }
 
             ProcessRequest(callback, filepath);
