@@ -118,11 +118,11 @@ namespace lanrilin
             var obj = JsonConvert.DeserializeObject<Dictionary<string, object>>(adData);
             if (obj["screen2ShowList"] == null)
             {
-                switchwindow(0);
+                splitContainer.Invoke(new Action(() => switchwindow(0)));
             }
             else
             {
-                switchwindow(1);
+                splitContainer.Invoke(new Action(() => switchwindow(1)));
             }
 
             return true;
