@@ -38,7 +38,7 @@ namespace lanrilin.Tests
             Directory.CreateDirectory(cache);
             File.WriteAllText(Path.Combine(cache, name + ".png.temp"), "0");
             File.WriteAllText(Path.Combine(cache, name + ".png.record"), "1");
-            var output = console.Run(Sql("insert into advertisements(template_id,picture_path_pc,picture_path_mobile,comments) values (1,'" + media + "','','Hi')"),
+            var output = console.Run(Wait, Sql("insert into advertisements(template_id,picture_path_pc,picture_path_mobile,comments) values (1,'" + media + "','','Hi')"),
                 Wait, "external.reloadAd()", Wait, ShowAd(0), Wait, "external.reloadAd()", Wait, ShowAd(1), Wait);
             Assert.Equal(2, Regex.Matches(output, "load " + Page + "advert/cache/" + name + ".html 200 text/html").Count);
             Assert.Equal("0123456789", File.ReadAllText(Path.Combine(cache, name + ".png")));
@@ -48,7 +48,7 @@ namespace lanrilin.Tests
         [Fact]
         public void ReloadScreen2SendsTheListToTheCustomerPageUntilTheSecondScreenCloses()
         {
-            var output = new PageConsole().Run("external.reloadScreen2({\"screen2ShowList\":[{\"name\":\"apple\"}]})", Wait,
+            var output = new PageConsole().Run(Wait, "external.reloadScreen2({\"screen2ShowList\":[{\"name\":\"apple\"}]})", Wait,
                 "external.reloadScreen2({\"screen2ShowList\":null})", Wait, "external.closeSecondScreen()", Wait,
                 "external.reloadScreen2({\"screen2ShowList\":[]})");
             Assert.Contains("script: makeHtml({\"screen2ShowList\":[{\"name\":\"apple\"}]});", output);
