@@ -124,7 +124,10 @@ class Handler(BaseHTTPRequestHandler):
         file = os.path.normpath(os.path.join(STORE, host, path.lstrip("/")))
         if self.command in ("GET", "HEAD") and file.startswith(STORE + os.sep) and os.path.isfile(file):
             with open(file, "rb") as f:
-                self.send(200, f.read(), mimetypes.guess_type(file)[0] or "application/octet-stream")
+                data = f.read()
+            start = re.match(r"bytes=(\d+)-$", self.headers.get("Range", ""))  # a resumed download
+            self.send(206 if start else 200, data[int(start.group(1)):] if start else data,
+                      mimetypes.guess_type(file)[0] or "application/octet-stream")
         else:
             self.send(404, b"not found", "text/plain")
 
