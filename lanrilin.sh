@@ -11,7 +11,7 @@ root=$PWD
 export MONO_IOMAP=all
 
 packages() {
-  echo mono-complete xvfb x11-utils sqlite3 libsqlite3-0 make gcc $(cat "$root"/stubs/*/packages 2>/dev/null)
+  echo mono-complete xvfb sqlite3 libsqlite3-0 make gcc $(cat "$root"/stubs/*/packages 2>/dev/null)
 }
 
 install() {
@@ -28,11 +28,10 @@ build() {
 
 standins() {
   if [ -z "${DISPLAY:-}" ]; then
-    export DISPLAY=:42
-    if ! xdpyinfo -display :42 >/dev/null 2>&1 && [ ! -e /tmp/.X11-unix/X42 ]; then
-      Xvfb :42 -screen 0 1280x800x24 -screen 1 800x600x24 +xinerama >/dev/null 2>&1 &
-      sleep 1
-    fi
+    # Xvfb picks a free display and prints its number once it is ready.
+    exec 3< <(Xvfb -displayfd 1 -screen 0 1280x800x24 -screen 1 800x600x24 +xinerama 2>/dev/null)
+    read -r display <&3
+    export DISPLAY=:$display
   fi
   for start in "$root"/stubs/*/start; do
     [ -x "$start" ] && eval "$("$start")"
