@@ -30,6 +30,7 @@ standins() {
   if [ -z "${DISPLAY:-}" ]; then
     # Xvfb picks a free display and prints its number once it is ready.
     exec 3< <(Xvfb -displayfd 1 -screen 0 1280x800x24 -screen 1 800x600x24 +xinerama 2>/dev/null)
+    trap "kill $! 2>/dev/null; wait $! || true" EXIT
     read -r display <&3
     export DISPLAY=:$display
   fi
@@ -64,7 +65,7 @@ case "${1:-}" in
     build
     standins
     cd "$root/build"
-    exec mono lanrilin.exe
+    mono lanrilin.exe
     ;;
   *)
     echo "usage: $0 test|start" >&2
