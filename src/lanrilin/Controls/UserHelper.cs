@@ -51,7 +51,7 @@ namespace lanrilin.Controls
             SQLiteHelper.SetSettingByKey("usertoken", userinfo.Accesstoken);
             SQLiteHelper.SetSettingByKey("username", userinfo.name);
             SQLiteHelper.SetSettingByKey("employeenumber", userinfo.employeenumber);
-            UpdateSetinng();
+            SQLiteHelper.GetInitData();
         }
 
         /// <summary>
