@@ -14,6 +14,8 @@ namespace lanrilin.Popup
             Text = "lanrilin";
             Size = new Size(800, 600);
             StartPosition = FormStartPosition.CenterScreen;
+            // 关闭按钮只隐藏弹出窗口，showPopup可再次显示
+            FormClosing += (s, e) => { if (e.CloseReason == CloseReason.UserClosing) { e.Cancel = true; Hide(); } };
         }
 
         public void init()
