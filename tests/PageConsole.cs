@@ -4,6 +4,8 @@ using System.IO;
 using System.Text;
 using System.Threading;
 using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
@@ -40,6 +42,13 @@ namespace lanrilin.Tests
         {
             var line = output.Split('\n').Where(l => l.StartsWith(prefix)).ElementAt(n);
             return JToken.Parse(line.Substring(prefix.Length));
+        }
+
+        /// <summary>Waits until the program has printed the version n times (external.getVersion() marks a point in its run).</summary>
+        public static void WaitFor(PageConsole console, Task run, int n)
+        {
+            while (!run.IsCompleted && Regex.Matches(console.Output, "= \"2.0.0.0\"").Count < n)
+                Thread.Sleep(100);
         }
 
         /// <summary>

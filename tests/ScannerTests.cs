@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.Text.RegularExpressions;
-using System.Threading;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -21,12 +20,12 @@ namespace lanrilin.Tests
                 var console = new PageConsole();
                 var run = Task.Run(() => console.Run("external.scanerHookStart()", "external.scanerHookStart()", "external.getVersion()",
                     "wait 6000", "external.scanerHookStop()", "external.getVersion()", "wait 2000"));
-                WaitFor(console, run, 1);
+                PageConsole.WaitFor(console, run, 1);
                 Xdotool("search --sync --onlyvisible --name ^lanrilin$ windowfocus --sync %1");
                 Xdotool("key --delay 10 6 9 0 1 2 3 4 5 6 7 8 9 2 Return");
                 Xdotool("key --delay 10 A b C 1 2 3 Return");
                 Xdotool("key --delay 300 4 5 6 7 Return");
-                WaitFor(console, run, 2);
+                PageConsole.WaitFor(console, run, 2);
                 Xdotool("key --delay 10 7 6 5 4 Return");
                 var output = run.Result;
                 Assert.Contains("script: console.log('{\"Result\":\"6901234567892\"}');$scanerObj = '{\"Result\":\"6901234567892\"}';$scanerCodes = '6901234567892';", output);
@@ -38,13 +37,6 @@ namespace lanrilin.Tests
                 Environment.SetEnvironmentVariable("DISPLAY", display);
                 xvfb.Kill();
             }
-        }
-
-        /// <summary>Waits until the version has been printed n times, each after a scanerHookStart/Stop.</summary>
-        private static void WaitFor(PageConsole console, Task run, int n)
-        {
-            while (!run.IsCompleted && Regex.Matches(console.Output, "= \"2.0.0.0\"").Count < n)
-                Thread.Sleep(100);
         }
 
         private static void Xdotool(string args)

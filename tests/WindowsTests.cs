@@ -53,8 +53,7 @@ namespace lanrilin.Tests
                 "download https://www.lanrilin.example/local/logo/logo.png",
                 "external.showTipsDialog()",
                 "external.CloseMainForm()"));
-            while (!run.IsCompleted && !console.Output.Contains("= \"2.0.0.0\""))
-                Thread.Sleep(100);
+            PageConsole.WaitFor(console, run, 1);
             Thread.Sleep(1500);
             var others = VisibleWindows(w => true);
             var popup = VisibleWindows(w => w.Except(others).Any()).Except(others).Single();
