@@ -30,12 +30,17 @@ namespace lanrilin.Tests
                 "sqlitePlugin.ExecuteSqlBatch_sqls(\"insert into types(name) values ('饮料');insert into nosuch values (1);\")",
                 "sqlitePlugin.ExecuteSqlBatchSynchronous_sqls(\"insert into units(name) values ('个');insert into units(name) values ('箱');\")",
                 "sqlitePlugin.ExecuteSqlBatch_sqls(\"  \")",
-                "sqlitePlugin.ExecuteQuery(\"select (select count(*) from types) types, (select count(*) from units) units\")");
+                "sqlitePlugin.ExecuteQuery(\"select (select count(*) from types) types, (select count(*) from units) units\")",
+                "sqlitePlugin.ExecuteQuery(\"selec 1\")",
+                "sqlitePlugin.ExecuteSql(\"selec 1\")");
             Assert.Equal("[{\"uid\":\"7\",\"name\":\"张三\"},{\"uid\":\"8\",\"name\":\"李四\"}]", Rows(output, "successback: ", 1).ToString(Newtonsoft.Json.Formatting.None));
             Assert.Contains("no such table: nosuch", (string)PageConsole.Json(output, "errorBack: ")[0]);
             Assert.Equal("[[1]]", PageConsole.Json(output, "successback: ", 3).ToString(Newtonsoft.Json.Formatting.None));
             var counts = Rows(output, "successback: ", 4)[0];
             Assert.Equal(("0", "2"), ((string)counts["types"], (string)counts["units"]));
+            // an error message with quotes still reaches the page as JSON
+            foreach (var n in new[] { 1, 2 })
+                Assert.Contains("near \"selec\": syntax error", (string)JObject.Parse((string)PageConsole.Json(output, "errorBack: ", n)[0])["message"]);
         }
 
         [Fact]

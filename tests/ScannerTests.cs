@@ -23,13 +23,13 @@ namespace lanrilin.Tests
                 PageConsole.WaitFor(console, run, 1);
                 Xdotool("search --sync --onlyvisible --name ^lanrilin$ windowfocus --sync %1");
                 Xdotool("key --delay 10 6 9 0 1 2 3 4 5 6 7 8 9 2 Return");
-                Xdotool("key --delay 10 A b C 1 2 3 Return");
+                Xdotool("key --delay 10 A b apostrophe C 1 2 3 Return");
                 Xdotool("key --delay 300 4 5 6 7 Return");
                 PageConsole.WaitFor(console, run, 2);
                 Xdotool("key --delay 10 7 6 5 4 Return");
                 var output = run.Result;
                 Assert.Contains("script: console.log('{\"Result\":\"6901234567892\"}');$scanerObj = '{\"Result\":\"6901234567892\"}';$scanerCodes = '6901234567892';", output);
-                Assert.Contains("$scanerCodes = 'AbC123';", output);
+                Assert.Contains("$scanerCodes = 'Ab\\'C123';", output);
                 Assert.Equal(2, Regex.Matches(output, @"\$scanerCodes").Count);
             }
             finally

@@ -31,7 +31,7 @@ namespace lanrilin
         }
 
         [DllImport("kernel32.dll")]
-        public static extern int SetProcessWorkingSetSize(IntPtr process, int minSize, int maxSize);
+        public static extern int SetProcessWorkingSetSize(IntPtr process, IntPtr minSize, IntPtr maxSize);
 
         public static void ClearMemory(string msg = "")
         {
@@ -44,7 +44,7 @@ namespace lanrilin
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)//windows平台有效
             {
                 //释放内存 压缩虚拟内存数
-                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, -1, -1);
+                SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
             }
 
             Log.WriterNormalLog("ClassName:" + name + " MethodName:" + currentMethodName.Name + "......SQL:" + msg);
@@ -104,7 +104,7 @@ namespace lanrilin
 
         public static void ScanerHook_BarCodeEvent(ScanerHook.ScanerCodes scanerCodes)
         {
-            browserShowObj.RunJS("console.log('" + Newtonsoft.Json.JsonConvert.SerializeObject(scanerCodes) + "');");
+            browserShowObj.RunJS("console.log(" + Newtonsoft.Json.JsonConvert.ToString(Newtonsoft.Json.JsonConvert.SerializeObject(scanerCodes), '\'') + ");");
         }
 
         internal static void Switchwindow(string param)

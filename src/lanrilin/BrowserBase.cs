@@ -30,11 +30,11 @@ namespace lanrilin
 
             BrowserSettings settings = new BrowserSettings(false)
             {
-                FileAccessFromFileUrls = CefState.Enabled,
-                UniversalAccessFromFileUrls = CefState.Enabled,
+                FileAccessFromFileUrls = CefState.Disabled,
+                UniversalAccessFromFileUrls = CefState.Disabled,
                 DefaultEncoding = "UTF-8"
             };
-            settings.WebSecurity = CefState.Disabled;
+            settings.WebSecurity = CefState.Enabled;
             Log.WriterNormalLog("browser = new ChromiumWebBrowser(address)");
             browser = new ChromiumWebBrowser(address);
             browser.Dock = DockStyle.Fill;

@@ -68,6 +68,12 @@ namespace CefSharp
             PageConsole.StartIfAsked();
             return true;
         }
+
+        // The page console runs no page script, so there is no cross-origin request to let through.
+        public static bool AddCrossOriginWhitelistEntry(string sourceOrigin, string targetProtocol, string targetDomain, bool allowTargetSubdomains)
+        {
+            return true;
+        }
     }
 
     public class BrowserSettings

@@ -218,7 +218,7 @@ namespace lanrilin.Browser
                     Log.WriterNormalLog("clearVIPData:start");
                     response = Utils.SendPost(getApiUrl("vipurl") + "/vip/clearData", "{\"systemName\": \"rentalor\"}");
                     jObject = JObject.Parse(response);
-                    vipcode = jObject.GetValue("code").ToString();
+                    vipcode = jObject.GetValue("code")?.ToString();
                     if (!jObject.ContainsKey("code") || !jObject.GetValue("code").ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jObject.ToString());
@@ -596,8 +596,8 @@ namespace lanrilin.Browser
             {
                 scanerHook = new ScanerHook((scanerCodes) =>
                 {
-                    var jsonstr = JsonConvert.SerializeObject(scanerCodes);
-                    App.browserShowObj.RunJS("console.log('" + jsonstr + "');$scanerObj = '" + jsonstr + "';$scanerCodes = '" + scanerCodes.Result + "';");
+                    var jsonstr = JsonConvert.ToString(JsonConvert.SerializeObject(scanerCodes), '\'');
+                    App.browserShowObj.RunJS("console.log(" + jsonstr + ");$scanerObj = " + jsonstr + ";$scanerCodes = " + JsonConvert.ToString(scanerCodes.Result, '\'') + ";");
                 });
             }
             App.mainform.InvokeOnUiThreadIfRequired(() =>

@@ -78,7 +78,8 @@ namespace lanrilin.Browser
         {
             try
             {
-                App.common_print_function.ExecuteAsync(jsonText);
+                var response = App.common_print_function.ExecuteAsync(jsonText).GetAwaiter().GetResult();
+                if (!response.Success) throw new Exception(response.Message);
 
                 if (onsuccess != null)
                 {

@@ -57,7 +57,7 @@ namespace lanrilin.Browser
             }
             catch (Exception ex)
             {
-                results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                results = JsonConvert.SerializeObject(new { code = ex.HResult.ToString(), message = ex.Message });
                 results = results.Replace("\r\n", "");
                 if (errorBack != null)
                 {
@@ -104,11 +104,12 @@ namespace lanrilin.Browser
             }
             catch (Exception ex)
             {
+                result = JsonConvert.SerializeObject(new { code = ex.HResult.ToString(), message = ex.Message });
                 if (errorBack != null)
                 {
                     using (errorBack)
                     {
-                        string results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                        string results = result;
                         results = results.Replace("\r\n", "");
                         await errorBack.ExecuteAsync(new[] { results });
                     }
@@ -148,7 +149,7 @@ namespace lanrilin.Browser
             {
                 sqls = sqls.Substring(0, sqls.Length - 1);
             }
-            List<string> sqlList = sqls.Split(';').ToList();
+            List<string> sqlList = new List<string> { sqls };
             try
             {
                 return await ExecuteSqlBatch(sqlList, successback, errorBack);
@@ -185,7 +186,7 @@ namespace lanrilin.Browser
             {
                 sqls = sqls.Substring(0, sqls.Length - 1);
             }
-            List<string> sqlList = sqls.Split(';').ToList();
+            List<string> sqlList = new List<string> { sqls };
             try
             {
                 return await ExecuteSqlBatchSynchronous(sqlList, successback, errorBack);
@@ -235,7 +236,7 @@ namespace lanrilin.Browser
                 {
                     using (errorBack)
                     {
-                        string results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                        string results = JsonConvert.SerializeObject(new { code = ex.HResult.ToString(), message = ex.Message });
                         results = results.Replace("\r\n", "");
                         await errorBack.ExecuteAsync(new[] { results });
                     }
@@ -290,7 +291,7 @@ namespace lanrilin.Browser
                 {
                     using (errorBack)
                     {
-                        string results = "{\"code\":\"" + ex.HResult + "\",\"message\":\"" + ex.Message + "\"}";
+                        string results = JsonConvert.SerializeObject(new { code = ex.HResult.ToString(), message = ex.Message });
                         results = results.Replace("\r\n", "");
                         await errorBack.ExecuteAsync(new[] { results });
                     }

@@ -27,9 +27,6 @@ namespace lanrilin.Controls
             set.CefCommandLineArgs.Add("no-proxy-server", "1");
             set.CefCommandLineArgs.Add("enable-media-stream", "1");
             set.CefCommandLineArgs.Add("disable-pinch", "1");
-            // XMLHttpRequest跨域访问
-            set.CefCommandLineArgs.Add("allow-file-access-from-files", "allow-file-access-from-files");
-            set.CefCommandLineArgs.Add("disable-web-security", "disable-web-security");
 
             set.CefCommandLineArgs.Add(@"--js-flags", "--max_old_space_size=800");//设置默认内存
            
@@ -47,6 +44,8 @@ namespace lanrilin.Controls
             });
             
             Cef.Initialize(set, performDependencyCheck: true, browserProcessHandler: null);
+            // XMLHttpRequest跨域访问，只对本程序的页面
+            Cef.AddCrossOriginWhitelistEntry(Configs.Scheme + "://" + Configs.DomainName, "https", "", true);
         }
     }
 }

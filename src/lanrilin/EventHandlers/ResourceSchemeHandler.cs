@@ -2,6 +2,7 @@ using CefSharp;
 using POS.Core.Properties;
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using lanrilin.Files;
@@ -79,15 +80,15 @@ namespace lanrilin.EventHandlers
         {
             var uri = new Uri(request.Url);
 
-            if ("local/".Equals(uri.Segments[1]))
+            if ("local/".Equals(uri.Segments.ElementAtOrDefault(1)))
             {
                 return ProcessRequestAsync(uri, callback);
             }
-            else if ("advert/".Equals(uri.Segments[1]))
+            else if ("advert/".Equals(uri.Segments.ElementAtOrDefault(1)))
             {
                 return ProcessRequestAsync_advert(uri, callback);
             }
-            else if ("productImg/".Equals(uri.Segments[1]))
+            else if ("productImg/".Equals(uri.Segments.ElementAtOrDefault(1)))
             {
                 return ProcessRequestAsync_product(uri, callback);
             }
@@ -138,6 +139,9 @@ namespace lanrilin.EventHandlers
                     break;
 
                 case ".xls":
+                    mimeType = "application/vnd.ms-excel";
+                    break;
+
                 case ".xlsx":
                     mimeType = "application/vnd.openxmlformats-officedocument.spreadsheetml.sheet";
                     break;
