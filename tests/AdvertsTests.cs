@@ -38,11 +38,13 @@ namespace lanrilin.Tests
             Directory.CreateDirectory(cache);
             File.WriteAllText(Path.Combine(cache, name + ".png.temp"), "0");
             File.WriteAllText(Path.Combine(cache, name + ".png.record"), "1");
-            var output = console.Run(Wait, Sql("insert into advertisements(template_id,picture_path_pc,picture_path_mobile,comments) values (1,'" + media + "','','Hi')"),
+            // a template with braces of its own (an inline style)
+            var output = console.Run(Wait, Sql("insert into templates(template_id,html,fingerprint,is_default) values (9,'<style>p{margin:0}</style><img src=''{picture_path}'' /></div><p>{comments}</p>','t',0)"),
+                Sql("insert into advertisements(template_id,picture_path_pc,picture_path_mobile,comments) values (9,'" + media + "','','Hi')"),
                 Wait, "external.reloadAd()", Wait, ShowAd(0), Wait, "external.reloadAd()", Wait, ShowAd(1), Wait);
             Assert.Equal(2, Regex.Matches(output, "load " + Page + "advert/cache/" + name + ".html 200 text/html").Count);
             Assert.Equal("0123456789", File.ReadAllText(Path.Combine(cache, name + ".png")));
-            Assert.Contains("<img src='" + name + ".png' /></div><p>Hi</p>", File.ReadAllText(Path.Combine(cache, name + ".html")));
+            Assert.Contains("<style>p{margin:0}</style><img src='" + name + ".png' /></div><p>Hi</p>", File.ReadAllText(Path.Combine(cache, name + ".html")));
         }
 
         [Fact]
@@ -61,9 +63,10 @@ namespace lanrilin.Tests
         {
             var img = Serve(name + ".png", "poster");
             var console = new PageConsole();
-            var output = console.Run(Sql("insert into poster(img,orderIndex,url,start_date,end_date) values ('" + img + "',1,'a',datetime('now','localtime','-1 day'),datetime('now','localtime','+1 day')),('" + img + "',2,'b','2000-01-01','2000-01-02')"),
+            // a poster without an image first: the later posters are still downloaded
+            var output = console.Run(Sql("insert into poster(img,orderIndex,url,start_date,end_date) values ('',0,'z',datetime('now','localtime','-1 day'),datetime('now','localtime','+1 day')),('" + img + "',1,'a',datetime('now','localtime','-1 day'),datetime('now','localtime','+1 day')),('" + img + "',2,'b','2000-01-01','2000-01-02')"),
                 Wait, "external.getPoster()", Wait);
-            var poster = JArray.Parse((string)PageConsole.Json(output, "onsuccess: ")[0]).Single();
+            var poster = JArray.Parse((string)PageConsole.Json(output, "onsuccess: ")[0]).Skip(1).Single();
             Assert.Equal("a", (string)poster["url"]);
             Assert.Equal(Page + "advert/" + name + ".png", (string)poster["img"]);
             Assert.Equal("poster", File.ReadAllText(Path.Combine(console.Folder, "advert", name + ".png")));

@@ -78,9 +78,10 @@ namespace lanrilin.Controls
             }
             catch (Exception e)
             {
-                result = "{\"code\":\"" + e.HResult + "\",\"message\":\"" + e.Message + "\"}";
+                result = JsonConvert.SerializeObject(new { code = e.HResult.ToString(), message = e.Message });
                 result = result.Replace("\r\n", "");
                 Log.WriterExceptionLog(result);
+                if (errorBack != null) errorBack.ExecuteAsync(result);
             }
         }
 
@@ -146,7 +147,7 @@ namespace lanrilin.Controls
             {
                 get
                 {
-                    return UserHelper.userinfo.Accesstoken;
+                    return UserHelper.userinfo?.Accesstoken;
                 }
             }
             public string uuid
@@ -179,7 +180,7 @@ namespace lanrilin.Controls
             /// <returns></returns>
             private string EncryptWithSHA256(string source)
             {
-                byte[] sor = Encoding.UTF8.GetBytes(source);
+                byte[] sor = Encoding.UTF8.GetBytes(source ?? "");
                 SHA256 sha = SHA256.Create();
                 byte[] result = sha.ComputeHash(sor);
                 StringBuilder strbul = new StringBuilder(64);

@@ -182,7 +182,7 @@ namespace lanrilin.Controls
                     // version setting gives "", and new Version("") throws. The throw is caught
                     // below, so the legacy batch is skipped and the upgradelist steps still run.
                     if (VerCompare("2.0.0.0", preVersion))
-                        ExecuteNonQueryBatch(getOldVersion(preVersion));
+                        getOldVersion(preVersion);
                 }
                 catch (Exception ex)
                 {
@@ -683,8 +683,7 @@ namespace lanrilin.Controls
                 
             }
             // The whole list runs as one transaction: a single failing statement rolls back every
-            // step and throws to the caller. The same list is also returned to UpdateData, which
-            // passes it to ExecuteNonQueryBatch again.
+            // step and throws to the caller. The list is also returned to the caller.
             ExecuteNonQueryBatch(sqllist);
             return sqllist;
         }
@@ -725,7 +724,7 @@ namespace lanrilin.Controls
                 // written. getConnection reopens it on next use.
                 if (connection != null) connection.Close();
                 Log.WriterNormalLog("DB创建开始......" + path);
-                FileStream fs = new FileStream(path, FileMode.OpenOrCreate);
+                FileStream fs = new FileStream(path, FileMode.Create);
                 BinaryWriter bw = new BinaryWriter(fs);
                 bw.Write(Resources.data, 0, Resources.data.Length);
                 bw.Close();

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.IO;
 
 namespace lanrilin.Extensions
@@ -10,7 +11,7 @@ namespace lanrilin.Extensions
         {
             using (MemoryStream m = new MemoryStream())
             {
-                bitmap.Save(m, bitmap.RawFormat);
+                bitmap.Save(m, bitmap.RawFormat.Equals(ImageFormat.MemoryBmp) ? ImageFormat.Png : bitmap.RawFormat);
                 byte[] imageBytes = new byte[m.Length];
                 m.Position = 0;
                 m.Read(imageBytes, 0, (int)m.Length);
@@ -30,7 +31,7 @@ namespace lanrilin.Extensions
                 int log = Convert.ToInt32(fsForRead.Length);
                 fsForRead.Read(bs, 0, log);
                 strbaser64 = Convert.ToBase64String(bs);
-                return "data:image / png; base64," + strbaser64;
+                return "data:image/png;base64," + strbaser64;
             }
             catch (Exception ex)
             {
@@ -50,7 +51,8 @@ namespace lanrilin.Extensions
             {
                 byte[] arr = Convert.FromBase64String(strbase64);
                 MemoryStream ms = new MemoryStream(arr);
-                Bitmap bmp = new Bitmap(ms);
+                Bitmap bmp;
+                using (var image = new Bitmap(ms)) bmp = new Bitmap(image);
                 ms.Close();
                 ms.Dispose();
                 return bmp;

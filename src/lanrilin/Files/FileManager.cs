@@ -114,11 +114,11 @@ namespace lanrilin.Files
             Log.WriterNormalLog("添加首页广告到下载队列:" + adItems.Count);
             foreach (Poster item in adItems)
             {
-                // A blank remoteImg ends the whole call, so later posters in the list are not
+                // A poster with a blank remoteImg is skipped; later posters in the list are still
                 // queued.
                 if (string.IsNullOrWhiteSpace(item.remoteImg))
                 {
-                    return;
+                    continue;
                 }
                 string file = item.remoteImg.Remove(0, item.remoteImg.LastIndexOf("/") + 1);
                 string filePath = Path.Combine(Configs.FileDir, file);
@@ -168,11 +168,10 @@ namespace lanrilin.Files
                     // gives "b.html". A name without a dot makes Remove(-1) throw.
                     string filePath = Path.Combine(Configs.CacheDir, file.Remove(file.LastIndexOf(".")) + ".html");
 
-                    // The template's "picture_path" and "comments" markers become {0} and {1}, so
-                    // string.Format fills in the file name and the comments. For example,
-                    // "src='{picture_path}'" with file "b.mp4" gives "src='b.mp4'". Any other
-                    // brace in the template makes string.Format throw a FormatException.
-                    string html = string.Format(item.html.Replace("picture_path", "0").Replace("comments", "1"), file, item.Comments);
+                    // The template's "{picture_path}" and "{comments}" markers are replaced by the
+                    // file name and the comments. For example, "src='{picture_path}'" with file
+                    // "b.mp4" gives "src='b.mp4'". Other braces in the template stay as they are.
+                    string html = item.html.Replace("{picture_path}", file).Replace("{comments}", item.Comments);
                     // Deleting a missing file does not throw, and AppendAllText then starts a new
                     // file, so each call rewrites the page instead of appending to it.
                     File.Delete(filePath);
@@ -318,6 +317,10 @@ namespace lanrilin.Files
             catch (Exception ex)
             {
                 Log.WriterExceptionLog(ex.Message);
+            }
+            finally
+            {
+                response?.Close();
             }
         }
 
