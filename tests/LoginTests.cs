@@ -10,7 +10,7 @@ namespace lanrilin.Tests
         {
             var output = new PageConsole().Run(
                 "external.created()",
-                "sqlitePlugin.ExecuteSql(\"insert into clerks(uid,name,phone,employee_number) values (7,'张三','13800000001','E01'),(8,'李四','13800000002','E02')\")",
+                "sqlitePlugin.ExecuteSql(\"insert into clerks(uid,name,phone,employee_number) values (6,'王五',null,'E00'),(7,'张三','13800000001','E01'),(8,'李四','13800000002','E02')\")",
                 "external.init_logininfo({\"Sysuid\":\"13800000002\",\"Syssid\":\"9\",\"token\":\"abc\",\"name\":\"李四\"})",
                 "external.created()",
                 "external.reSendToWebBrowser()",

@@ -60,8 +60,7 @@ namespace POS.Core.Model
             // employee number.
             if (string.IsNullOrEmpty(setting.employeenumber))
             {
-                // A clerk with a null phone throws here, because Equals is called on item.phone.
-                uid = UserHelper.clerks.FirstOrDefault(item => item.phone.Equals(setting.Sysuid))?.uid;
+                uid = UserHelper.clerks.FirstOrDefault(item => setting.Sysuid.Equals(item.phone))?.uid;
             }
             else
             {

@@ -20,7 +20,7 @@ namespace POS.Core.SyncProcessor.Model
             // Quotes are doubled for SQL literals and semicolons become full-width so one value
             // cannot end a statement. "$" becomes "$$", which suits text later used as a regex
             // replacement.
-            sql = sql.Replace("'", "''").Replace(";", "；").Replace("$", "$$$$");
+            sql = sql.Replace("'", "''").Replace(";", "；").Replace("$", "$$");
 
             return sql;
         }
