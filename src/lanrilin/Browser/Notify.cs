@@ -197,7 +197,6 @@ namespace lanrilin.Browser
                 {
                     para = JsonConvert.SerializeObject(jsonText);
                 }
-                var vipcode = "";
                 var jObject = JObject.Parse(para);
                 var islocalonly = jObject.GetValue("islocalonly").ToString();
                 if (islocalonly.Equals("0"))
@@ -218,7 +217,6 @@ namespace lanrilin.Browser
                     Log.WriterNormalLog("clearVIPData:start");
                     response = Utils.SendPost(getApiUrl("vipurl") + "/vip/clearData", "{\"systemName\": \"rentalor\"}");
                     jObject = JObject.Parse(response);
-                    vipcode = jObject.GetValue("code")?.ToString();
                     if (!jObject.ContainsKey("code") || !jObject.GetValue("code").ToString().Equals("0"))
                     {
                         Log.WriterNormalLog(jObject.ToString());
@@ -667,7 +665,7 @@ namespace lanrilin.Browser
                 if (this._rs232.Changed(data))
                 {
                     var script = string.Format(this._rs232.Script, data);
-                    JavascriptResponse response = await App.browserShowObj.browser.GetBrowser().MainFrame.EvaluateScriptAsync(script);
+                    await App.browserShowObj.browser.GetBrowser().MainFrame.EvaluateScriptAsync(script);
                 }
             }
             catch (Exception ex)
@@ -699,7 +697,7 @@ namespace lanrilin.Browser
                         this._rs232.ClosePort();
                         this._rs232 = null;
                     }
-                    var port = Convert.ToString(obj["port"].ToString());
+                    var port = obj["port"].ToString();
                     var baudrate = Convert.ToInt32(obj["baudrate"].ToString());
                     var databits = Convert.ToInt32(obj["databits"].ToString());
                     var parity = (System.IO.Ports.Parity)int.Parse(obj["parity"].ToString());
@@ -763,7 +761,7 @@ namespace lanrilin.Browser
                 var paramModel = JsonConvert.SerializeObject(param);
                 JObject obj = JObject.Parse(paramModel);
                 Log.WriterNormalLog(paramModel);
-                var port = Convert.ToString(obj["port"].ToString());
+                var port = obj["port"].ToString();
                 var baudrate = Convert.ToInt32(obj["baudrate"].ToString());
                 var databits = Convert.ToInt32(obj["databits"].ToString());
                 var stopBits = obj["stopBits"].ToString();
@@ -1018,8 +1016,7 @@ namespace lanrilin.Browser
             {
                 try
                 {
-                    var dt = DateTime.Now.AddDays(dataClearing.DataStorageDuration * -1);
-                    return dt;
+                    return DateTime.Now.AddDays(dataClearing.DataStorageDuration * -1);
                 }
                 catch (Exception ex)
                 {
@@ -1038,8 +1035,7 @@ namespace lanrilin.Browser
             {
                 try
                 {
-                    var v = dataClearing.DataStorageDuration;
-                    return v;
+                    return dataClearing.DataStorageDuration;
                 }
                 catch (Exception ex)
                 {

@@ -109,9 +109,7 @@ namespace lanrilin.Browser
                 {
                     using (errorBack)
                     {
-                        string results = result;
-                        results = results.Replace("\r\n", "");
-                        await errorBack.ExecuteAsync(new[] { results });
+                        await errorBack.ExecuteAsync(new[] { result.Replace("\r\n", "") });
                     }
                 }
                 throw ex;

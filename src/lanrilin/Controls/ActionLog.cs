@@ -66,7 +66,7 @@ namespace lanrilin.Controls
                     }
 
                 }
-                result = JsonConvert.SerializeObject(dt); ;
+                result = JsonConvert.SerializeObject(dt);
                 //回调处理
                 if (successback != null)
                 {

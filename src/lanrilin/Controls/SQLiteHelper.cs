@@ -635,7 +635,7 @@ namespace lanrilin.Controls
                         remark text, 
                         create_by text, 
                         revise_by text
-                    );"; ;
+                    );";
                 sqllist.Add(sql);
                 sql = @"create table if not exists tmp_record_bills(
                         id integer primary key autoincrement,
@@ -899,7 +899,7 @@ namespace lanrilin.Controls
         {
             string ret;
             SQLiteConnection con = getConnection();
-            using (SQLiteCommand cmd = new SQLiteCommand(sql, connection))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
             {
                 using (SQLiteDataReader sdr = cmd.ExecuteReader())
                 {
@@ -931,7 +931,7 @@ namespace lanrilin.Controls
         public static DataTable GetSchema()
         {
             SQLiteConnection con = getConnection();
-            return connection.GetSchema("TABLES");
+            return con.GetSchema("TABLES");
         }
 
         /// <summary>

@@ -88,7 +88,7 @@ namespace lanrilin.DataClear
             set
             {
                 var sql = $"replace into settings values('dataclear_datastorageduration',{value},'数据保存日期天数')";
-                int rowAffacted = SQLiteHelper.ExecuteNonQuery(sql);
+                SQLiteHelper.ExecuteNonQuery(sql);
             }
         }
     }

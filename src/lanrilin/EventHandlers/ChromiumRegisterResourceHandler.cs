@@ -13,8 +13,7 @@ namespace lanrilin.EventHandlers
             {
                 string resurceContent = POS.Core.Properties.Resources.Advert;
 
-                string html = String.Format(resurceContent, div);
-                return html;
+                return String.Format(resurceContent, div);
             }
             catch (Exception ex)
             {
@@ -26,8 +25,7 @@ namespace lanrilin.EventHandlers
         internal static string GetErrorPageHtml(string title, string message = "")
         {
             string baseBase64Str = POS.Core.Properties.Resources.LogoImage.ToBase64();
-            string html = String.Format(POS.Core.Properties.Resources.ErrorPage, baseBase64Str, title, message);
-            return html;
+            return String.Format(POS.Core.Properties.Resources.ErrorPage, baseBase64Str, title, message);
         }
     }
 }

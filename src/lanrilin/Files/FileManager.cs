@@ -131,9 +131,8 @@ namespace lanrilin.Files
                             downloadUrls.Add(item.remoteImg);
                             Log.WriterNormalLog("当前正在下载的广告数:" + downloadUrls.Count);
                             Log.WriterNormalLog(string.Format("加入下载{0}", item.remoteImg));
-                            string file1 = item.remoteImg.Remove(0, item.remoteImg.LastIndexOf("/") + 1);
-                            string fileTemp = string.Format("{0}.temp", file1);
-                            string fileRecord = string.Format("{0}.record", file1);
+                            string fileTemp = string.Format("{0}.temp", file);
+                            string fileRecord = string.Format("{0}.record", file);
                             string recordPath = Path.Combine(Configs.FileDir, fileRecord);
                             string filePathTemp = Path.Combine(Configs.FileDir, fileTemp);
                             Task task = new Task(() =>

@@ -31,7 +31,7 @@ namespace POS.Core.Model
             var dict = dataTable.Rows.Cast<DataRow>().ToDictionary(x => x[0].ToString(), x => x[1].ToString());
             // Round-trips through JSON so keys map onto Setting by JsonProperty names; unmatched
             // keys are ignored.
-            var jsonString = JsonConvert.SerializeObject(dict) as string;
+            var jsonString = JsonConvert.SerializeObject(dict);
             setting = JsonConvert.DeserializeObject<Setting>(jsonString);
             // SystemName comes from app config, not the table, so it overwrites any stored value.
             setting.SystemName = systemname;
