@@ -37,8 +37,8 @@ namespace lanrilin
         {
             var st = new StackTrace();
             var sf = st.GetFrame(1);
-            var currentMethodName = sf.GetMethod();
-            string name = currentMethodName.ReflectedType.Name;
+            var callerMethod = sf.GetMethod();
+            string name = callerMethod.ReflectedType.Name;
             GC.Collect();//强行释放
             GC.WaitForPendingFinalizers();//等待结束
             if (Environment.OSVersion.Platform == PlatformID.Win32NT)//windows平台有效
@@ -47,7 +47,7 @@ namespace lanrilin
                 SetProcessWorkingSetSize(System.Diagnostics.Process.GetCurrentProcess().Handle, (IntPtr)(-1), (IntPtr)(-1));
             }
 
-            Log.WriterNormalLog("ClassName:" + name + " MethodName:" + currentMethodName.Name + "......SQL:" + msg);
+            Log.WriterNormalLog("ClassName:" + name + " MethodName:" + callerMethod.Name + "......SQL:" + msg);
         }
 
         public static bool isClose = false;

@@ -648,7 +648,7 @@ namespace lanrilin.Browser
             }
         }
 
-        private void Rs232_ExecuteResponseAsync(string data)
+        private void Rs232_ExecuteResponse(string data)
         {
             System.Threading.Thread.Sleep(1);
             this.sendScale(data);
@@ -705,7 +705,7 @@ namespace lanrilin.Browser
                     var scaleName = obj["scaleName"].ToString();
                     this._rs232 = new POS.SerialPort.RS232(port, baudrate, databits, parity, stopBits, scaleName);
                     this._rs232.Script = obj["script"].ToString();
-                    this._rs232.ExecuteResponse += Rs232_ExecuteResponseAsync;
+                    this._rs232.ExecuteResponse += Rs232_ExecuteResponse;
                     
                 }
                 else
@@ -847,8 +847,8 @@ namespace lanrilin.Browser
                     wavStream.Position = 0;
 
                     waveout = new WaveOut();
-                    WaveFileReader waveRedear = new WaveFileReader(wavStream);
-                    VolumeSampleProvider sampleProvider = new VolumeSampleProvider(waveRedear.ToSampleProvider());
+                    WaveFileReader waveReader = new WaveFileReader(wavStream);
+                    VolumeSampleProvider sampleProvider = new VolumeSampleProvider(waveReader.ToSampleProvider());
                     sampleProvider.Volume = volume;
                     waveout.Init(sampleProvider);
                     waveout.Play();

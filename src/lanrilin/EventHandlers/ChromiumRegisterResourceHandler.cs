@@ -11,9 +11,9 @@ namespace lanrilin.EventHandlers
         {
             try
             {
-                string resurceContent = POS.Core.Properties.Resources.Advert;
+                string resourceContent = POS.Core.Properties.Resources.Advert;
 
-                return String.Format(resurceContent, div);
+                return String.Format(resourceContent, div);
             }
             catch (Exception ex)
             {

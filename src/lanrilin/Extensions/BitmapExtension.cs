@@ -23,21 +23,21 @@ namespace lanrilin.Extensions
         public static string FileToBase64String(string filepath)
         {
             FileStream fsForRead = new FileStream(filepath, FileMode.Open);
-            string strbaser64 = "";
+            string strbase64 = "";
             try
             {
                 fsForRead.Seek(0, SeekOrigin.Begin);
                 byte[] bs = new byte[fsForRead.Length];
-                int log = Convert.ToInt32(fsForRead.Length);
-                fsForRead.Read(bs, 0, log);
-                strbaser64 = Convert.ToBase64String(bs);
-                return "data:image/png;base64," + strbaser64;
+                int length = Convert.ToInt32(fsForRead.Length);
+                fsForRead.Read(bs, 0, length);
+                strbase64 = Convert.ToBase64String(bs);
+                return "data:image/png;base64," + strbase64;
             }
             catch (Exception ex)
             {
                 Console.Write(ex.Message);
                 Console.ReadLine();
-                return strbaser64;
+                return strbase64;
             }
             finally
             {
